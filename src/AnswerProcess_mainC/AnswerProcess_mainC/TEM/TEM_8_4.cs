@@ -1,0 +1,64 @@
+using GaldeRo.Model.Input;
+using GaldeRo.Model.Output;
+using GaldeRo.Utils;
+using Emgu.CV;
+using Emgu.CV.CvEnum;
+using Emgu.CV.Structure;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Drawing.Imaging;
+using System.Linq;
+
+namespace GaldeRo.Main.TEM
+{
+    /// <summary>
+    /// TEM-8-4 
+    /// </summary>
+    public static class TEM_8_4
+    {
+        /// <summary>
+        /// C1
+        /// </summary>
+        /// <param name="srcImage"></param>
+        /// <param name="SourceImagePath"></param>
+        /// <param name="PaperCode"></param>
+        /// <param name="XH"></param>
+        /// <param name="sal"></param>
+        /// <param name="AnswerFeature"></param>
+        /// <returns></returns>
+        public static List<StuAnswer> DistinguishSubjective(Mat srcImage, string SourceImagePath, string PaperCode, string XH, List<StuAnswer> sal, AnswerFeature AnswerFeature)
+        {
+
+
+            string DrawRect = "N";
+            try
+            {
+                DrawRect = ConfigHelper.ValueItem("DRAW_RECT");
+            }
+            catch (Exception)
+            {
+            }
+            var ALL1 = AnswerFeature.Subjectives.First(o => o.PageIndex == 4).Content.LineFeatures[0];
+            var ETList = ALL1.Details.ToList();
+            int X0 = 0;//截取的起始点
+            int Y0 = 0; //截取的起始点
+            int X1 = srcImage.Width;
+            int Y1 = srcImage.Height;
+            if (DrawRect == "Y")
+            {
+                srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                CvInvoke.Imshow("srcImage", srcImage);
+                CvInvoke.WaitKey(0);
+            }
+            Mat QZ1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+            #region A1
+            ImageUpload.ImageSave(QZ1, SourceImagePath, ETList[0].Text, PaperCode, "4", XH, -2m, 2);
+
+            #endregion
+
+            return sal;
+        }
+
+    }
+}
