@@ -26,8 +26,8 @@ namespace GaldeRo.Main
         /// <returns></returns>
         public static string CopyFile(string SourcePath, string DestinationPath, bool overwriteexisting)
         {
-            if (!DestinationPath.EndsWith("\\"))
-                DestinationPath += "\\";
+            if (!DestinationPath.EndsWith(System.IO.Path.DirectorySeparatorChar))
+                DestinationPath += System.IO.Path.DirectorySeparatorChar;
             if (!System.IO.Directory.Exists(DestinationPath))
                 System.IO.Directory.CreateDirectory(DestinationPath); //检查临时目录是否存在
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(SourcePath);
@@ -46,6 +46,7 @@ namespace GaldeRo.Main
         public static void AddRecord(string SourcePath, string DestinationPath)
         {
             var t = new TempFile() { SourcePath = SourcePath,DestinationPath=DestinationPath };
+            TempFileList.RemoveAll(o => o.DestinationPath == DestinationPath);
 
             TempFileList.Add(t);
         }

@@ -61,9 +61,9 @@ namespace GaldeRo.Main
                             {
                                 ErrorXH = ErrorXH,
                                 SrcImgPath = resultData.File,
-                                StuIDImgPath = sPath + ErrorXH+"\\" + resultData.PaperIndex + "-StuID.jpg",
-                                NameImgPath = sPath + ErrorXH + "\\" + resultData.PaperIndex + "-Name.jpg",
-                                ClassImgPath = sPath + ErrorXH + "\\" + resultData.PaperIndex + "-Class.jpg",
+                                StuIDImgPath = sPath + ErrorXH+System.IO.Path.DirectorySeparatorChar + resultData.PaperIndex + "-StuID.jpg",
+                                NameImgPath = sPath + ErrorXH + System.IO.Path.DirectorySeparatorChar + resultData.PaperIndex + "-Name.jpg",
+                                ClassImgPath = sPath + ErrorXH + System.IO.Path.DirectorySeparatorChar + resultData.PaperIndex + "-Class.jpg",
                                 RightXH = ""
                             });
                         }

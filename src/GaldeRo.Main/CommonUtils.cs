@@ -738,7 +738,7 @@ namespace GaldeRo.Main
             }
             return TargetValue.ToArray();
         }
-        public static List<string> GetValueAndDrawGrid_Vertical(Mat img, VectorOfVectorOfPoint contours, int x_begin, int x_interval, int x_num, int y_begin, int y_interval, int y_num, int Type)
+        public static List<string> GetValueAndDrawGrid_Vertical(Mat img, VectorOfVectorOfPoint contours, int x_begin, int x_interval, int x_num, int y_begin, int y_interval, int y_num, int Type = 0)
         {
             DrawGridByXY_Vertical(img, x_begin, x_interval, x_num, y_begin, y_interval, y_num);
             int[] target_values = GetTargetValues_Vertical(contours, x_begin, x_interval, x_num, y_begin, y_interval, y_num);//处理
@@ -754,7 +754,7 @@ namespace GaldeRo.Main
 
             return targets;
         }
-        public static List<string> GetValueAndDrawGrid_Vertical_1(Mat img, int x_begin, int x_interval, int x_num, int y_begin, int y_interval, int y_num, int Type)
+        public static List<string> GetValueAndDrawGrid_Vertical_1(Mat img, int x_begin, int x_interval, int x_num, int y_begin, int y_interval, int y_num, int Type = 0)
         {
             DrawGridByXY_Vertical_1(img, x_begin, x_interval, x_num, y_begin, y_interval, y_num);
             return new List<string>();

@@ -4,7 +4,6 @@ using Emgu.CV.Structure;
 using GaldeRo.Main.CET;
 using GaldeRo.Model.Input;
 using GaldeRo.Model.Output;
-using GaldeRo.ZLib.ImageProcess;
 using System.Collections.Generic;
 
 namespace GaldeRo.Main.CET

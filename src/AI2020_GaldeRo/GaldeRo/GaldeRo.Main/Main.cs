@@ -70,9 +70,9 @@ namespace GaldeRo.Main
             ImageUpload.Init();
             AS_BaseInfo.Init();
             this.AppraiseFlag = AppraiseFlag;
-            if (Path.EndsWith("\\") == false)
+            if (Path.EndsWith(System.IO.Path.DirectorySeparatorChar) == false)
             {
-                Path += "\\";
+                Path += System.IO.Path.DirectorySeparatorChar;
             }
             if (!string.IsNullOrEmpty(FileNames))
             {

@@ -6,10 +6,8 @@ using GaldeRo.Utils;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Drawing;
-using Emgu.CV.Features2D;
 using Emgu.CV.Util;
 using Emgu.CV.CvEnum;
-using System.Drawing.Imaging;
 namespace GaldeRo.Main.TEM
 {
     public class TEM_Main

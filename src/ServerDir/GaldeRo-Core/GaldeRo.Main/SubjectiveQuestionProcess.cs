@@ -47,7 +47,7 @@ namespace GaldeRo.Main
                         if (preSubjective.XH == errorStudent.ErrorXH)
                         {
                             preSubjective.XH = errorStudent.RightXH;
-                            preSubjective.TempStorePath = preSubjective.TempStorePath.Replace("\\" + errorStudent.ErrorXH + "\\", "\\" + errorStudent.RightXH + "\\");
+                            preSubjective.TempStorePath = preSubjective.TempStorePath.Replace(System.IO.Path.DirectorySeparatorChar + errorStudent.ErrorXH + System.IO.Path.DirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar + errorStudent.RightXH + System.IO.Path.DirectorySeparatorChar);
                         }
                     }
                 }

@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Emgu.CV;
+using Emgu.CV.CvEnum;
+using Emgu.CV.Structure;
+
+namespace GaldeRo.Utils
+{
+    /// <summary>
+    /// 图片拼接
+    /// </summary>
+    public static class ImageStitcher
+    {
+        /// <summary>
+        /// 上下拼接两张图片，第一张在上
+        /// </summary>
+        public static Mat StitchImage(string path1, string path2)
+        {
+            return Stitch(new List<Mat> { CvInvoke.Imread(path1, LoadImageType.Color), CvInvoke.Imread(path2, LoadImageType.Color) });
+        }
+
+        /// <summary>
+        /// 自上而下拼接，白色补齐宽度
+        /// </summary>
+        public static Mat Stitch(List<Mat> images)
+        {
+            Mat result = new Mat(images.Sum(o => o.Height), images.Max(o => o.Width), DepthType.Cv8U, 3);
+            result.SetTo(new MCvScalar(255, 255, 255));
+            int y = 0;
+            foreach (Mat img in images)
+            {
+                img.CopyTo(new Mat(result, new Rectangle(0, y, img.Width, img.Height)));
+                y += img.Height;
+            }
+            return result;
+        }
+    }
+}
