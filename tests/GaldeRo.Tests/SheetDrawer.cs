@@ -31,9 +31,10 @@ namespace GaldeRo.Tests
         }
 
         /// <summary>
-        /// A page: header (rotation bar, page mark, student number, name/class boxes, QR code) and its answers.
+        /// A page: header (rotation bar, page mark, student number, name/class boxes, QR code) and its answers;
+        /// texts are written with their baseline at Y in subjective-area coordinates.
         /// </summary>
-        public static Mat Page(int page, string qrCode, string studentId, AnswerFeature paper = null, Dictionary<string, string> answers = null, int[] scoreCells = null, string text = null)
+        public static Mat Page(int page, string qrCode, string studentId, AnswerFeature paper = null, Dictionary<string, string> answers = null, int[] scoreCells = null, params (string Text, int Y)[] texts)
         {
             Mat img = Blank();
             Box(img, 70, 12, 100, 15, Black);
@@ -70,9 +71,9 @@ namespace GaldeRo.Tests
             {
                 Box(img, 60 + (6 + 63 + 43 * cell + 10) / subScaleX, subTop + 49 / subScaleY, 23 / subScaleX, 22 / subScaleY, Red);
             }
-            if (text != null)
+            foreach (var text in texts)
             {
-                Cv2.PutText(img, text, new Point(200, subTop + (int)(150 / subScaleY)), HersheyFonts.HersheyDuplex, 1.6, Black, 3);
+                Cv2.PutText(img, text.Text, new Point(200, subTop + (int)(text.Y / subScaleY)), HersheyFonts.HersheyDuplex, 1.6, Black, 3);
             }
             return img;
         }
