@@ -10,12 +10,13 @@ using Newtonsoft.Json;
 namespace GaldeRo.Example
 {
     /// <summary>
-    /// 调用示例：识别 scans 中的答题卡，参数 错误学号=正确学号 用于更正学号
+    /// 调用示例：识别文件夹（默认 scans）中的答题卡，参数 错误学号=正确学号 用于更正学号
     /// </summary>
     public static class Program
     {
         public static void Main(string[] args)
         {
+            string folder = Path.GetFullPath(args.FirstOrDefault(o => !o.Contains('=')) ?? Path.Combine(AppContext.BaseDirectory, "scans"));
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             string platform = "http://127.0.0.1:5080";
             File.WriteAllText(ConfigHelper.ConfigPath, JsonConvert.SerializeObject(new Dictionary<string, string>
@@ -30,8 +31,7 @@ namespace GaldeRo.Example
                 ["P14_URL"] = platform,
                 ["HANVON_URL"] = platform
             }));
-            var rightXH = args.Select(o => o.Split('=')).ToDictionary(o => o[0], o => o[1]);
-            string folder = Path.Combine(AppContext.BaseDirectory, "scans");
+            var rightXH = args.Where(o => o.Contains('=')).Select(o => o.Split('=')).ToDictionary(o => o[0], o => o[1]);
 
             var select = new ImageSelect();
             CheckXHDto check = select.Upload(folder, string.Join(";", Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(o => o)), 0);

@@ -79,6 +79,15 @@ namespace GaldeRo.Tests
         }
 
         /// <summary>
+        /// Fills a box given in the coordinates of an area that the library cuts out of the page and resizes to crop.
+        /// </summary>
+        public static void Fill(Mat page, Rect area, Size crop, double x, double y, double w, double h)
+        {
+            double sx = area.Width / (double)crop.Width, sy = area.Height / (double)crop.Height;
+            Box(page, area.X + x * sx, area.Y + y * sy, w * sx, h * sy, Black);
+        }
+
+        /// <summary>
         /// Student number bubbles: one column a character, the digit's row filled; a space leaves the column empty.
         /// </summary>
         public static void StudentNumber(Mat img, int x, int y, string studentId)
