@@ -123,7 +123,7 @@ namespace Emgu.CV
     /// </summary>
     public static class CvInvoke
     {
-        private static bool windowShown;
+        private static readonly System.Collections.Generic.HashSet<string> windows = new System.Collections.Generic.HashSet<string>();
 
         private static Cv.Point P(Point p) => new Cv.Point(p.X, p.Y);
 
@@ -144,15 +144,16 @@ namespace Emgu.CV
         public static void Imshow(string name, Mat image)
         {
             Cv.Cv2.ImShow(name, image.M);
-            windowShown = true;
+            windows.Add(name);
         }
 
         /// <summary>
-        /// 没有窗口时立即返回 -1
+        /// 没有打开的窗口时立即返回 -1
         /// </summary>
         public static int WaitKey(int delay = 0)
         {
-            return windowShown ? Cv.Cv2.WaitKey(delay) : -1;
+            windows.RemoveWhere(o => Cv.Cv2.GetWindowProperty(o, Cv.WindowPropertyFlags.AutoSize) < 0);
+            return windows.Count > 0 ? Cv.Cv2.WaitKey(delay) : -1;
         }
 
         public static void CvtColor(Mat src, Mat dst, ColorConversion code, int dstCn = 0)
@@ -385,11 +386,11 @@ namespace Emgu.CV.CvEnum
     public enum ColorConversion { Bgr2Gray = 6, Rgb2Gray = 7, Gray2Bgr = 8, Bgr2Hsv = 40 }
 
     [Flags]
-    public enum ThresholdType { Binary = 0, BinaryInv = 1, ToZero = 3, Otsu = 8 }
+    public enum ThresholdType { BinaryInv = 1, ToZero = 3, Otsu = 8 }
 
     public enum ElementShape { Rectangle = 0, Cross = 1 }
 
-    public enum MorphOp { Erode = 0, Dilate = 1, Blackhat = 6 }
+    public enum MorphOp { Dilate = 1, Blackhat = 6 }
 
     public enum BorderType { Constant = 0, Reflect101 = 4, Default = 4, Transparent = 5 }
 

@@ -123,26 +123,37 @@ namespace GaldeRo.Tests
             AssertRead(folder, 1, "1", 10, new[] { "Writing", "Translation" });
         }
 
+        private static Mat Tem4Page(int page, string code, AnswerFeature paper)
+        {
+            Mat img = SheetDrawer.Page(page, code, "20230001");
+            var area = new Rect(60, 333, 1112, 888);
+            int[][] origins = { new[] { 558, 87, 283 }, new[] { 114, 330, 282 }, new[] { 92, 574, 643 }, new[] { 560, 817, 283 } };
+            for (int list = 0; page == 3 && list < 4; list++)
+            {
+                var texts = paper.Objectives[list].Content.LineFeatures[0].Texts;
+                for (int t = 0; t < texts.Count; t++)
+                {
+                    Group(img, area, new Size(1368, 1097), texts[t], origins[list][0] + origins[list][2] * t, origins[list][1], 39, 30, 25, 16);
+                }
+            }
+            return img;
+        }
+
         [Fact]
         public void Tem4SheetsAreRead()
         {
             var paper = Paper("TEM4", "TEM4");
-            var (folder, _) = ReadA4(5, p =>
-            {
-                Mat img = SheetDrawer.Page(p, "TEM4#3", "20230001");
-                var area = new Rect(60, 333, 1112, 888);
-                int[][] origins = { new[] { 558, 87, 283 }, new[] { 114, 330, 282 }, new[] { 92, 574, 643 }, new[] { 560, 817, 283 } };
-                for (int list = 0; p == 3 && list < 4; list++)
-                {
-                    var texts = paper.Objectives[list].Content.LineFeatures[0].Texts;
-                    for (int t = 0; t < texts.Count; t++)
-                    {
-                        Group(img, area, new Size(1368, 1097), texts[t], origins[list][0] + origins[list][2] * t, origins[list][1], 39, 30, 25, 16);
-                    }
-                }
-                return img;
-            });
+            var (folder, _) = ReadA4(5, p => Tem4Page(p, "TEM4#3", paper));
             AssertRead(folder, 5, "3", 30, paper.Subjectives.SelectMany(o => o.Content.LineFeatures[0].Details).Select(o => o.Text));
+        }
+
+        [Fact]
+        public void Tem4A3SheetIsReadThroughItsOwnLayout()
+        {
+            var paper = Paper("TEM4", "TEM4A3", false);
+            var (folder, files) = platform.Scans(SheetDrawer.ScanA3(Tem4Page(3, "TEM4A3#3", paper), Tem4Page(4, null, paper)));
+            new ImageSelect().Upload(folder, files, 1);
+            AssertRead(folder, 1, "3", 30, paper.Subjectives.Skip(2).Take(2).SelectMany(o => o.Content.LineFeatures[0].Details).Select(o => o.Text));
         }
 
         [Fact]
