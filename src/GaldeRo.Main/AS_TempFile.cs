@@ -46,7 +46,6 @@ namespace GaldeRo.Main
         public static void AddRecord(string SourcePath, string DestinationPath)
         {
             var t = new TempFile() { SourcePath = SourcePath,DestinationPath=DestinationPath };
-            TempFileList.RemoveAll(o => o.DestinationPath == DestinationPath);
 
             TempFileList.Add(t);
         }

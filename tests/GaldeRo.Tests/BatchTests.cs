@@ -39,7 +39,7 @@ namespace GaldeRo.Tests
             CheckXHDto check = new ImageSelect().Upload(folder, files, 1);
 
             ErrorStudent student = Assert.Single(check.ErrorStudents);
-            Assert.Equal(("10000009", Path.Combine(folder, "scan1.png")), (student.ErrorXH, student.SrcImgPath));
+            Assert.Equal(("10000009", PlatformFixture.Scan(folder, 1)), (student.ErrorXH, student.SrcImgPath));
             Assert.All(new[] { student.StuIDImgPath, student.NameImgPath, student.ClassImgPath }, o => Assert.True(File.Exists(o)));
             Assert.Equal("10000001", (string)Assert.Single(check.CourseClassStudents)["StudentID"]);
 
@@ -55,7 +55,7 @@ namespace GaldeRo.Tests
             var (folder, files) = platform.Scans(Scan("QFIX", "10000008", paper));
             var select = new ImageSelect();
             select.Upload(folder, files, 1);
-            var wrong = new ErrorStudent { ErrorXH = "10000008", RightXH = "10000002", SrcImgPath = Path.Combine(folder, "scan0.png") };
+            var wrong = new ErrorStudent { ErrorXH = "10000008", RightXH = "10000002", SrcImgPath = PlatformFixture.Scan(folder, 0) };
 
             select.AfterCheck(new List<ErrorStudent> { wrong });
 
@@ -105,7 +105,7 @@ namespace GaldeRo.Tests
 
             select.AfterCheck(new List<ErrorStudent>());
 
-            Assert.Equal("1", ImageSelect.dic[Path.Combine(folder, "scan0.png")]);
+            Assert.Equal("1", ImageSelect.dic[PlatformFixture.Scan(folder, 0)]);
             Assert.Contains(Directory.GetFiles(Path.Combine(platform.Store, "results")), o => File.ReadAllText(o).Contains("10000004"));
             Assert.All(ImageSelect.WaitPush.Single().StuAnswer, o => Assert.Null(o.DistinguishResult));
         }

@@ -40,7 +40,7 @@ namespace GaldeRo.Tests
             platform.Settings();
             Assert.True(upload.IsCompletedSuccessfully);
             Assert.True(keys > 5);
-            Assert.Equal("2", ImageSelect.dic[Path.Combine(folder, "scan0.png")]);
+            Assert.Equal("2", ImageSelect.dic[PlatformFixture.Scan(folder, 0)]);
         }
     }
 }

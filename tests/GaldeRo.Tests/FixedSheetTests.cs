@@ -96,7 +96,7 @@ namespace GaldeRo.Tests
         {
             for (int i = 0; i < scans; i++)
             {
-                Assert.Equal("2", ImageSelect.dic[Path.Combine(folder, "scan" + i + ".png")]);
+                Assert.Equal("2", ImageSelect.dic[PlatformFixture.Scan(folder, i)]);
             }
             List<StuAnswer> read = ImageSelect.WaitPush.Single(o => o.PaperIndex == objectivePage).StuAnswer;
             Assert.Equal(objectives, read.Count);

@@ -24,7 +24,7 @@ namespace GaldeRo.Tests
             platform.Settings();
         }
 
-        private ResultData Only(string folder, string file) => ImageSelect.WaitPush.Single(o => o.File == Path.Combine(folder, file));
+        private ResultData Only(string folder, int scan) => ImageSelect.WaitPush.Single(o => o.File == PlatformFixture.Scan(folder, scan));
 
         private static void AssertObjectives(ResultData result)
         {
@@ -47,8 +47,8 @@ namespace GaldeRo.Tests
 
             new ImageSelect().Upload(folder, files, 1);
 
-            Assert.Equal("2", ImageSelect.dic[Path.Combine(folder, "scan0.png")]);
-            ResultData result = Only(folder, "scan0.png");
+            Assert.Equal("2", ImageSelect.dic[PlatformFixture.Scan(folder, 0)]);
+            ResultData result = Only(folder, 0);
             Assert.Equal(("20240917", "P-A4-" + vertical, "1"), (result.StuID, result.PaperID, result.PaperIndex));
             AssertObjectives(result);
             foreach (string question in new[] { "21", "22", "23" })
@@ -72,13 +72,13 @@ namespace GaldeRo.Tests
             select.Upload(folder, files, 1);
             select.AfterCheck(new List<ErrorStudent>());
 
-            ResultData result = Only(folder, "scan0.png");
+            ResultData result = Only(folder, 0);
             Assert.Equal(("31415926", "1"), (result.StuID, result.PaperIndex));
             AssertObjectives(result);
             var images = result.StuAnswer.Where(o => o.ImagePath != null).ToList();
             Assert.Equal(new[] { "21", "22", "23", "31", "32" }, images.Select(o => o.Index).OrderBy(o => o));
             Assert.All(images, o => Assert.True(File.Exists(Path.Combine(platform.Store, o.ImagePath))));
-            Assert.Equal("1", ImageSelect.dic[Path.Combine(folder, "scan0.png")]);
+            Assert.Equal("1", ImageSelect.dic[PlatformFixture.Scan(folder, 0)]);
         }
 
         [Fact]
@@ -94,10 +94,10 @@ namespace GaldeRo.Tests
 
             new ImageSelect().Upload(folder, files, 1);
 
-            Assert.Equal("11112222", Only(folder, "scan0.png").StuID);
-            Assert.Equal("33334444", Only(folder, "scan1.png").StuID);
-            AssertObjectives(Only(folder, "scan0.png"));
-            AssertObjectives(Only(folder, "scan1.png"));
+            Assert.Equal("11112222", Only(folder, 0).StuID);
+            Assert.Equal("33334444", Only(folder, 1).StuID);
+            AssertObjectives(Only(folder, 0));
+            AssertObjectives(Only(folder, 1));
         }
 
         [Fact]
@@ -110,7 +110,7 @@ namespace GaldeRo.Tests
 
             new ImageSelect().Upload(folder, files, 1);
 
-            var ids = new[] { Only(folder, "scan0.png").StuID, Only(folder, "scan1.png").StuID };
+            var ids = new[] { Only(folder, 0).StuID, Only(folder, 1).StuID };
             Assert.All(ids, o => Assert.StartsWith("Repeated-", o));
             Assert.NotEqual(ids[0], ids[1]);
             Assert.True(File.Exists(Path.Combine(platform.TempImg, ids[0], "21.jpg")));
@@ -132,17 +132,17 @@ namespace GaldeRo.Tests
 
             new ImageSelect().Upload(folder, files + ";broken.jpg", 1);
 
-            Assert.Equal("二维码识别异常", ImageSelect.dic[Path.Combine(folder, "scan0.png")]);
-            Assert.Equal("二维码查询异常", ImageSelect.dic[Path.Combine(folder, "scan1.png")]);
-            Assert.Equal("8888", ImageSelect.dic[Path.Combine(folder, "scan2.png")]);
+            Assert.Equal("二维码识别异常", ImageSelect.dic[PlatformFixture.Scan(folder, 0)]);
+            Assert.Equal("二维码查询异常", ImageSelect.dic[PlatformFixture.Scan(folder, 1)]);
+            Assert.Equal("8888", ImageSelect.dic[PlatformFixture.Scan(folder, 2)]);
             Assert.Equal("-2", ImageSelect.dic[Path.Combine(folder, "broken.jpg")]);
 
             var two = platform.Scans(SheetDrawer.ScanA4(SheetDrawer.Page(1, "QONE", "4")), SheetDrawer.ScanA4(SheetDrawer.Page(1, "QTWO", "5")));
             var select = new ImageSelect();
             Assert.Empty(select.Upload(two.Folder, two.Files, 1).ErrorStudents);
             select.AfterCheck(new List<ErrorStudent>());
-            Assert.Equal("试卷包中存在多份不同试卷，请检查", ImageSelect.dic[Path.Combine(two.Folder, "scan0.png")]);
-            Assert.Equal("试卷包中存在多份不同试卷，请检查", ImageSelect.dic[Path.Combine(two.Folder, "scan1.png")]);
+            Assert.Equal("试卷包中存在多份不同试卷，请检查", ImageSelect.dic[PlatformFixture.Scan(two.Folder, 0)]);
+            Assert.Equal("试卷包中存在多份不同试卷，请检查", ImageSelect.dic[PlatformFixture.Scan(two.Folder, 1)]);
         }
     }
 }

@@ -64,18 +64,22 @@ namespace GaldeRo.Tests
             JsonConvert.SerializeObject(studentIds.Select(o => new { StudentID = o, Name = "S" + o, ClassName = "C1" })));
 
         /// <summary>
+        /// The path of the i-th scan of a batch: names are unique across batches, as AS_TempFile's copies take the name alone.
+        /// </summary>
+        public static string Scan(string folder, int i) => Path.Combine(folder, "scan" + i + "-" + Path.GetFileName(folder) + ".png");
+
+        /// <summary>
         /// Writes scans into a new folder; returns the folder and the file names as Upload takes them.
         /// </summary>
         public (string Folder, string Files) Scans(params Mat[] scans)
         {
             string folder = Path.Combine(Root, "scans", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            var names = scans.Select((s, i) => "scan" + i + ".png").ToList();
             for (int i = 0; i < scans.Length; i++)
             {
-                Cv2.ImWrite(Path.Combine(folder, names[i]), scans[i]);
+                Cv2.ImWrite(Scan(folder, i), scans[i]);
             }
-            return (folder, string.Join(";", names));
+            return (folder, string.Join(";", scans.Select((s, i) => Path.GetFileName(Scan(folder, i)))));
         }
 
         public void Dispose()
