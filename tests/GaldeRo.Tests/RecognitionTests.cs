@@ -125,7 +125,7 @@ namespace GaldeRo.Tests
         }
 
         [Fact]
-        public void WarpOfADrawnFrameStraightensIt()
+        public void FrameHelpersStraightenTurnAndOrientADrawnSheet()
         {
             Mat img = SheetDrawer.Blank(600, 500);
             Cv2.FillConvexPoly(img, new[] { new Point(100, 80), new Point(480, 60), new Point(500, 400), new Point(90, 420) }, Scalar.All(0));
@@ -135,6 +135,16 @@ namespace GaldeRo.Tests
             Assert.InRange(warped.Height, 335, 365);
             EmguMat turned = CommonUtils.rotateImage1(warped, 90);
             Assert.Equal((warped.Height, warped.Width), (turned.Width, turned.Height));
+            var marks = new[] { new Point(50, 50), new Point(500, 50), new Point(500, 400) }.Select(p =>
+            {
+                Mat mark = SheetDrawer.Blank(600, 500);
+                SheetDrawer.Box(mark, p.X, p.Y, 40, 40, SheetDrawer.Black);
+                return CommonUtils.GetBoundaryOfPic(ToEmgu(mark));
+            }).ToArray();
+            Assert.Equal(270, CommonUtils.GetOrientations(marks[1], marks[0], marks[0]));
+            Assert.Equal(180, CommonUtils.GetOrientations(marks[0], marks[2], marks[2]));
+            Assert.Equal(90, CommonUtils.GetOrientations(marks[0], marks[1], marks[2]));
+            Assert.Equal(0, CommonUtils.GetOrientations(marks[2], marks[1], marks[0]));
         }
     }
 }
