@@ -4,11 +4,10 @@
 //   associates/{paperId}.json the question associations of a paper (none: an empty list)
 //   roster/{schoolId}.json   the school's students [{StudentID, Name, ClassName}]
 //   store/                   uploaded answer images and pushed results
-// Start: dotnet run --project stubs/Platform -- --urls http://127.0.0.1:5080 --data stubs/Platform/data
+// Start: dotnet run --project stubs/Platform -- --urls http://127.0.0.1:5080 --data data (relative to stubs/Platform)
 using System.Diagnostics;
 using System.IO.Compression;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 PlatformServer.Build(args).Run();
