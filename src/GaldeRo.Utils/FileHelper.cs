@@ -24,11 +24,11 @@ namespace GaldeRo.Utils
         }
 
         /// <summary>
-        /// 递归复制目录
+        /// 递归复制目录（复制到自身时不变）
         /// </summary>
         public static void CopyDirectory(string sourcePath, string destinationPath, bool overwrite)
         {
-            if (!Directory.Exists(sourcePath))
+            if (!Directory.Exists(sourcePath) || Path.GetFullPath(sourcePath) == Path.GetFullPath(destinationPath))
             {
                 return;
             }

@@ -52,18 +52,22 @@ namespace GaldeRo.Tests
         {
             var paper = Papers.General("P-FIX");
             platform.Paper("QFIX", paper);
-            var (folder, files) = platform.Scans(Scan("QFIX", "10000008", paper));
+            var (folder, files) = platform.Scans(Scan("QFIX", "10000008", paper), Scan("QFIX", "10000007", paper));
             var select = new ImageSelect();
             select.Upload(folder, files, 1);
             var wrong = new ErrorStudent { ErrorXH = "10000008", RightXH = "10000002", SrcImgPath = PlatformFixture.Scan(folder, 0) };
+            var kept = new ErrorStudent { ErrorXH = "10000007", RightXH = "10000007", SrcImgPath = PlatformFixture.Scan(folder, 1) };
 
-            select.AfterCheck(new List<ErrorStudent> { wrong });
+            select.AfterCheck(new List<ErrorStudent> { wrong, kept });
 
-            ResultData result = ImageSelect.WaitPush.Single();
-            Assert.Equal("10000002", result.StuID);
-            Assert.True(File.Exists(Path.Combine(platform.TempImg, "10000002", "21.jpg")));
-            Assert.All(result.StuAnswer.Where(o => o.ImagePath != null), o => Assert.Contains("/10000002/", o.ImagePath));
-            Assert.Equal("1", ImageSelect.dic[wrong.SrcImgPath]);
+            foreach (var (student, number) in new[] { (wrong, "10000002"), (kept, "10000007") })
+            {
+                ResultData result = ImageSelect.WaitPush.Single(o => o.File == student.SrcImgPath);
+                Assert.Equal(number, result.StuID);
+                Assert.True(File.Exists(Path.Combine(platform.TempImg, number, "21.jpg")));
+                Assert.All(result.StuAnswer.Where(o => o.ImagePath != null), o => Assert.Contains("/" + number + "/", o.ImagePath));
+                Assert.Equal("1", ImageSelect.dic[student.SrcImgPath]);
+            }
         }
 
         [Fact]
