@@ -24,9 +24,7 @@ namespace GaldeRo.Utils
             {
                 return "";
             }
-            string path = Path.Combine(ConfigHelper.ValueItem("TEMPIMG_FOLDER"), StuID, "Hanvon.jpg");
-            CvInvoke.Imwrite(path, ImageStitcher.Stitch(images));
-            return path;
+            return SaveImageToLocal.SaveImage(ImageStitcher.Stitch(images), StuID, "Hanvon.jpg");
         }
 
         /// <summary>
