@@ -24,7 +24,11 @@ namespace GaldeRo.Utils
             {
                 return "";
             }
-            return SaveImageToLocal.SaveImage(ImageStitcher.Stitch(images), StuID, "Hanvon.jpg");
+            using (Mat stitched = ImageStitcher.Stitch(images))
+            {
+                images.ForEach(o => o.Dispose());
+                return SaveImageToLocal.SaveImage(stitched, StuID, "Hanvon.jpg");
+            }
         }
 
         /// <summary>
@@ -39,6 +43,7 @@ namespace GaldeRo.Utils
             foreach (var item in Images(answers))
             {
                 int bottom = top + item.Value.Height;
+                item.Value.Dispose();
                 item.Key.DistinguishResult = string.Join("\n", lines.Where(o => o.Top + o.Height / 2 >= top && o.Top + o.Height / 2 < bottom).Select(o => o.Text));
                 top = bottom;
             }

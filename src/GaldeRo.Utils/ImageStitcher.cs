@@ -30,7 +30,10 @@ namespace GaldeRo.Utils
             int y = 0;
             foreach (Mat img in images)
             {
-                img.CopyTo(new Mat(result, new Rectangle(0, y, img.Width, img.Height)));
+                using (Mat roi = new Mat(result, new Rectangle(0, y, img.Width, img.Height)))
+                {
+                    img.CopyTo(roi);
+                }
                 y += img.Height;
             }
             return result;

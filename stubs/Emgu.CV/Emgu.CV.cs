@@ -21,7 +21,7 @@ namespace Emgu.CV
     /// <summary>
     /// 图像矩阵，包装 OpenCvSharp.Mat
     /// </summary>
-    public class Mat : IOutputArray
+    public class Mat : IOutputArray, IDisposable
     {
         internal Cv.Mat M;
 
@@ -53,6 +53,14 @@ namespace Emgu.CV
         public int Height => M.Rows;
 
         public int NumberOfChannels => M.Channels();
+
+        /// <summary>
+        /// 释放原生内存
+        /// </summary>
+        public void Dispose()
+        {
+            M.Dispose();
+        }
 
         /// <summary>
         /// 按行排列的像素字节
