@@ -17,7 +17,11 @@ namespace GaldeRo.Utils
         /// </summary>
         public static Mat StitchImage(string path1, string path2)
         {
-            return Stitch(new List<Mat> { CvInvoke.Imread(path1, LoadImageType.Color), CvInvoke.Imread(path2, LoadImageType.Color) });
+            using (Mat first = CvInvoke.Imread(path1, LoadImageType.Color))
+            using (Mat second = CvInvoke.Imread(path2, LoadImageType.Color))
+            {
+                return Stitch(new List<Mat> { first, second });
+            }
         }
 
         /// <summary>

@@ -454,6 +454,7 @@ namespace GaldeRo.Main
                         End.ImagePath = End.ImagePath.Replace("!D1", "");
                         Mat mat = ImageStitcher.StitchImage(Para1_ImagePath, Sour1);
                         CvInvoke.Imwrite(End.ImagePath, mat);
+                        mat.Dispose();
                     }
                 }
 
