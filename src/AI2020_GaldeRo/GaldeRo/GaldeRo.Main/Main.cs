@@ -188,7 +188,12 @@ namespace GaldeRo.Main
                         CvInvoke.Threshold(NewImageSource, NewImageSource, 0, 255, ThresholdType.Otsu);
                         CvInvoke.WaitKey();
                         Point[] srcTriangle = CommonUtils.GetFourConnerPoint(NewImageSource);
-                        Source = CommonUtils.MyWarpPerspective(Source, srcTriangle);
+                        OriginSource.Dispose();
+                        NewImageSource.Dispose();
+                        using (Mat Loaded = Source)
+                        {
+                            Source = CommonUtils.MyWarpPerspective(Loaded, srcTriangle);
+                        }
 
                         if (PaperType == "A3")
                         {
@@ -252,6 +257,8 @@ namespace GaldeRo.Main
                                 dic.TryAdd(FileNomal, result);
                             }
                             CallBackUrl = baseInfo1.AnswerFeature.AnswerSheetBaseInfo.CallBackUrl;
+                            rm1.Dispose();
+                            rm2.Dispose();
                         }
                         else
                         {
@@ -286,6 +293,7 @@ namespace GaldeRo.Main
                                 dic.TryAdd(FileNomal, result);
                             }
                         }
+                        Source.Dispose();
                     }
                     catch (Exception ex)
                     {
