@@ -33,7 +33,7 @@ namespace GaldeRo.Main
             {
 
             }
-            int zk = srcImage.Width;
+            int width = srcImage.Width;
             BaseInfoModel returnModel = new BaseInfoModel()
             {
                 PageIndex = "",
@@ -60,38 +60,38 @@ namespace GaldeRo.Main
                 string SubQRCodeString = "";
 
                 Mat QRCode = new Emgu.CV.Mat();
-                int z, x, c, v;
+                int qrX, qrY, qrWidth, qrHeight;
 
                 if (PaperType == "A4")
                 {
-                    z = InitJsonConfig.model.QRCodeAreaConfig.QRCode_X_A4;
-                    x = InitJsonConfig.model.QRCodeAreaConfig.QRCode_Y_A4;
-                    c = InitJsonConfig.model.QRCodeAreaConfig.QRCode_XLength;
-                    v = InitJsonConfig.model.QRCodeAreaConfig.QRCode_YLength;
+                    qrX = InitJsonConfig.model.QRCodeAreaConfig.QRCode_X_A4;
+                    qrY = InitJsonConfig.model.QRCodeAreaConfig.QRCode_Y_A4;
+                    qrWidth = InitJsonConfig.model.QRCodeAreaConfig.QRCode_XLength;
+                    qrHeight = InitJsonConfig.model.QRCodeAreaConfig.QRCode_YLength;
                     if (DRAW_RECT == "Y")
                     {
-                        srcImage = CommonUtils.DrawRectangle(srcImage, z, x, c, v);
+                        srcImage = CommonUtils.DrawRectangle(srcImage, qrX, qrY, qrWidth, qrHeight);
                         CvInvoke.Imshow("srcImage", srcImage);
 
                         CvInvoke.WaitKey(0);
                     }
 
-                    QRCode = CommonUtils.CutImage(srcImage, z, x, c, v);
+                    QRCode = CommonUtils.CutImage(srcImage, qrX, qrY, qrWidth, qrHeight);
                 }
                 else
                 {
-                    z = InitJsonConfig.model.QRCodeAreaConfig.QRCode_X_A3;
-                    x = InitJsonConfig.model.QRCodeAreaConfig.QRCode_Y_A3;
-                    c = InitJsonConfig.model.QRCodeAreaConfig.QRCode_YLength;
-                    v = InitJsonConfig.model.QRCodeAreaConfig.QRCode_YLength;
+                    qrX = InitJsonConfig.model.QRCodeAreaConfig.QRCode_X_A3;
+                    qrY = InitJsonConfig.model.QRCodeAreaConfig.QRCode_Y_A3;
+                    qrWidth = InitJsonConfig.model.QRCodeAreaConfig.QRCode_YLength;
+                    qrHeight = InitJsonConfig.model.QRCodeAreaConfig.QRCode_YLength;
                     if (DRAW_RECT == "Y")
                     {
-                        srcImage = CommonUtils.DrawRectangle(srcImage, z, x, c, v);
+                        srcImage = CommonUtils.DrawRectangle(srcImage, qrX, qrY, qrWidth, qrHeight);
                         CvInvoke.Imshow("srcImage", srcImage);
 
                         CvInvoke.WaitKey(0);
                     }
-                    QRCode = CommonUtils.CutImage(srcImage, z, x, c, v);
+                    QRCode = CommonUtils.CutImage(srcImage, qrX, qrY, qrWidth, qrHeight);
                 }
 
                 CvInvoke.Resize(QRCode, QRCode, new Size(200, 200), 0, 0, Inter.Cubic);
@@ -131,13 +131,13 @@ namespace GaldeRo.Main
                     }
                     SubQRCodeString = FinalQRCodeContext.Split('#')[0].Split('$')[0];
                 }
-                catch (Exception m2)
+                catch (Exception ex)
                 {
-                    string chuzhaoid = Guid.NewGuid().ToString();
-                    LogHelper.Error("页序号:" + PageIndex + ",二维码识别区异常，识别结果：" + SubQRCodeString + "，e.Message:" + m2.Message +
-                        "，" + m2.StackTrace + "。\r\n");
+                    string imgKey = Guid.NewGuid().ToString();
+                    LogHelper.Error("页序号:" + PageIndex + ",二维码识别区异常，识别结果：" + SubQRCodeString + "，e.Message:" + ex.Message +
+                        "，" + ex.StackTrace + "。\r\n");
 
-                    LogHelper.SaveImg(chuzhaoid, QRCode);
+                    LogHelper.SaveImg(imgKey, QRCode);
                     throw new Exception("二维码异常");
                 }
                 try
@@ -159,19 +159,19 @@ namespace GaldeRo.Main
 
                 if (string.IsNullOrEmpty(XH))
                 {
-                    int sdfsdf = 10;
-                    int sdfgfsdf = 0;
-                    int sfsdfsd = 40;
-                    int sdfsdfsdf = 1000;
-                    Mat testcut = CommonUtils.CutImage(srcImage, sdfsdf, sdfgfsdf, sfsdfsd, sdfsdfsdf);
-                    if (testcut.NumberOfChannels != 1)
+                    int stripX = 10;
+                    int stripY = 0;
+                    int stripWidth = 40;
+                    int stripHeight = 1000;
+                    Mat strip = CommonUtils.CutImage(srcImage, stripX, stripY, stripWidth, stripHeight);
+                    if (strip.NumberOfChannels != 1)
                     {
-                        Emgu.CV.CvInvoke.CvtColor(testcut, testcut, ColorConversion.Rgb2Gray);
+                        Emgu.CV.CvInvoke.CvtColor(strip, strip, ColorConversion.Rgb2Gray);
                     }
                     Mat kernel1 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
-                    CvInvoke.MorphologyEx(testcut, testcut, MorphOp.Blackhat, kernel1, new Point(1, 1), 20, BorderType.Reflect101, new MCvScalar(0, 0, 0));
-                    CvInvoke.Threshold(testcut, testcut, 0, 255, ThresholdType.Otsu);
-                    Point p = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours(testcut)).OrderBy(o => o.Y).ToArray()[1];
+                    CvInvoke.MorphologyEx(strip, strip, MorphOp.Blackhat, kernel1, new Point(1, 1), 20, BorderType.Reflect101, new MCvScalar(0, 0, 0));
+                    CvInvoke.Threshold(strip, strip, 0, 255, ThresholdType.Otsu);
+                    Point p = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours(strip)).OrderBy(o => o.Y).ToArray()[1];
                     int y = p.Y;
                     returnModel.y1 = y;
                     int stuIDAreaConfig_A4_x = InitJsonConfig.model.StuIDAreaConfig_A4.Stu_X;
@@ -225,21 +225,21 @@ namespace GaldeRo.Main
                         CvInvoke.Resize(StudentIDImg1, StudentIDImg1, new Size(356, 155), 0, 0, Inter.Cubic);
                         SaveImageToLocal.SaveImage(StudentIDImg1, XH, PageIndex + "-StuID.jpg");
                     }
-                    catch (Exception m3)
+                    catch (Exception ex)
                     {
-                        string chuzhaoid = Guid.NewGuid().ToString();
-                        LogHelper.Error("页序号:" + PageIndex + ",准考证号识别区，PaperCode:" + returnModel.AnswerFeature.AnswerSheetBaseInfo.PaperID + ",XH:" + XH + ",Img:" + chuzhaoid + ",e.Message:" + m3.Message + "，" + m3.StackTrace + "。\r\n");
+                        string imgKey = Guid.NewGuid().ToString();
+                        LogHelper.Error("页序号:" + PageIndex + ",准考证号识别区，PaperCode:" + returnModel.AnswerFeature.AnswerSheetBaseInfo.PaperID + ",XH:" + XH + ",Img:" + imgKey + ",e.Message:" + ex.Message + "，" + ex.StackTrace + "。\r\n");
 
-                        LogHelper.SaveImg(chuzhaoid, StudentIDImg);
+                        LogHelper.SaveImg(imgKey, StudentIDImg);
                         throw new Exception("准考证号识别区异常");
                     }
                 }
                 //姓名、班级
 
-                int nameX = (int)(zk * 0.53);
-                int nameY = (int)(zk * 0.035);
-                int nameLength = (int)(zk * 0.19);
-                int nameHeight = (int)(zk * 0.045);
+                int nameX = (int)(width * 0.53);
+                int nameY = (int)(width * 0.035);
+                int nameLength = (int)(width * 0.19);
+                int nameHeight = (int)(width * 0.045);
                 if (DRAW_RECT == "Y")
                 {
                     srcImage = CommonUtils.DrawRectangle(srcImage, nameX, nameY, nameLength, nameHeight);
@@ -252,10 +252,10 @@ namespace GaldeRo.Main
                 CvInvoke.Resize(NameImg, NameImg, new Size(228, 54), 0, 0, Inter.Cubic);
 
                 //班级
-                int ClassX = (int)(zk * 0.750);
-                int ClassY = (int)(zk * 0.035);
-                int ClassLength = (int)(zk * 0.19);
-                int ClassHeight = (int)(zk * 0.045);
+                int ClassX = (int)(width * 0.750);
+                int ClassY = (int)(width * 0.035);
+                int ClassLength = (int)(width * 0.19);
+                int ClassHeight = (int)(width * 0.045);
                 if (DRAW_RECT == "Y")
                 {
                     srcImage = CommonUtils.DrawRectangle(srcImage, ClassX, ClassY, ClassLength, ClassHeight);

@@ -65,7 +65,7 @@ namespace GaldeRo.Main
             }
 
             outResultData = new ResultData();
-            List<StuAnswer> chuzhaoApiStuans = new List<StuAnswer>();
+            List<StuAnswer> stuAnswers = new List<StuAnswer>();
             int zk = srcImage.Width;
 
             string PageIndex = "";
@@ -82,57 +82,57 @@ namespace GaldeRo.Main
             {
                 if (FLAG_CET)
                 {
-                    chuzhaoApiStuans = CET_Main.Process(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID);
+                    stuAnswers = CET_Main.Process(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID);
                 }
                 else if (FLAG_TEM_4)
                 {
-                    chuzhaoApiStuans = TEM.TEM_Main.Process_TEM_4(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID);
+                    stuAnswers = TEM.TEM_Main.Process_TEM_4(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID);
                 }
                 else if (FLAG_TEM_8)
                 {
-                    chuzhaoApiStuans = TEM.TEM_Main.Process_TEM_8(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID);
+                    stuAnswers = TEM.TEM_Main.Process_TEM_8(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID);
                 }
                 else
                 {
-                    chuzhaoApiStuans = GEN_Main.Process(srcImage, AnswerFeature, Path, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID, VERSIONCODE,model.y1);
+                    stuAnswers = GEN_Main.Process(srcImage, AnswerFeature, Path, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID, VERSIONCODE,model.y1);
                 }
             }
             else if (PaperType == "A3" && !EVERY_PAGE_HAVE_HEADER)
             {
                 if (FLAG_CET)
                 {
-                    chuzhaoApiStuans = CET.CET_Main_A3.Process(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID);
+                    stuAnswers = CET.CET_Main_A3.Process(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID);
                 }
                 else if (FLAG_TEM_4)
                 {
-                    chuzhaoApiStuans = TEM.TEM_Main_A3.Process_TEM_4(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID);
+                    stuAnswers = TEM.TEM_Main_A3.Process_TEM_4(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID);
                 }
                 else if (FLAG_TEM_8)
                 {
-                    chuzhaoApiStuans = TEM.TEM_Main_A3.Process_TEM_8(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID);
+                    stuAnswers = TEM.TEM_Main_A3.Process_TEM_8(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID);
                 }
                 else
                 {
-                    chuzhaoApiStuans = GEN.GEN_Main_A3.Process(srcImage, AnswerFeature, Path, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID, VERSIONCODE,model.y1);
+                    stuAnswers = GEN.GEN_Main_A3.Process(srcImage, AnswerFeature, Path, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID, VERSIONCODE,model.y1);
                 }
             }
             else if (PaperType == "A3" && EVERY_PAGE_HAVE_HEADER)
             {
                 if (FLAG_CET)
                 {
-                    chuzhaoApiStuans = CET.CET_Main.Process(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID);
+                    stuAnswers = CET.CET_Main.Process(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID);
                 }
                 else if (FLAG_TEM_4)
                 {
-                    chuzhaoApiStuans = TEM.TEM_Main.Process_TEM_4(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID);
+                    stuAnswers = TEM.TEM_Main.Process_TEM_4(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID);
                 }
                 else if (FLAG_TEM_8)
                 {
-                    chuzhaoApiStuans = TEM.TEM_Main.Process_TEM_8(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID);
+                    stuAnswers = TEM.TEM_Main.Process_TEM_8(srcImage, Path, AnswerFeature, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID);
                 }
                 else
                 {
-                    chuzhaoApiStuans = GEN_Main.Process(srcImage, AnswerFeature, Path, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, chuzhaoApiStuans, AssociateDetailList, DRAW_RECT, PAPERID, VERSIONCODE,model.y1);
+                    stuAnswers = GEN_Main.Process(srcImage, AnswerFeature, Path, PageIndex, XH, PaperType, EVERY_PAGE_HAVE_HEADER, stuAnswers, AssociateDetailList, DRAW_RECT, PAPERID, VERSIONCODE,model.y1);
                 }
             }
             else
@@ -157,7 +157,7 @@ namespace GaldeRo.Main
                 StuID = XH,
                 PaperIndex = PageIndex,
                 Version = "V2.0",
-                StuAnswer = chuzhaoApiStuans
+                StuAnswer = stuAnswers
             };
 
             return "2";

@@ -29,7 +29,7 @@ namespace GaldeRo.Main
 
             }
             int yk = srcImage.Width;
-            int zdMinArea = 20;
+            int cellCount = 20;
 
             Mat threshold_output = new Mat();
             if (srcImage.NumberOfChannels != 1)
@@ -41,7 +41,7 @@ namespace GaldeRo.Main
             {
                 Emgu.CV.CvInvoke.Threshold(srcImage, threshold_output, 190, 255, ThresholdType.BinaryInv);
             }
-            string pageInfo = CommonUtils.GetStringOfIntArray(CommonUtils.GetTargetValues_Vertical(CommonUtils.GetSelectedContours(threshold_output), StartX, BarX, 1, StartY, BarY, zdMinArea));
+            string pageInfo = CommonUtils.GetStringOfIntArray(CommonUtils.GetTargetValues_Vertical(CommonUtils.GetSelectedContours(threshold_output), StartX, BarX, 1, StartY, BarY, cellCount));
 
             string PageIndex = (int.Parse(pageInfo) + 1).ToString();//页序号
             return PageIndex;

@@ -34,37 +34,37 @@ namespace GaldeRo.Main
             int starty = InitJsonConfig.model.StudentIDConfig.StartY;
             int barx = InitJsonConfig.model.StudentIDConfig.BarX;
             int bary = InitJsonConfig.model.StudentIDConfig.BarY;
-            int zw_min_area = 10;
+            int columnCount = 10;
 
-            CommonUtils.GetValueAndDrawGrid_Vertical_1(srcImage, startx, bary, zw_min_area, starty, barx, 10);
+            CommonUtils.GetValueAndDrawGrid_Vertical_1(srcImage, startx, bary, columnCount, starty, barx, 10);
             Mat threshold_output = new Mat();
             Mat threshold_output1 = new Mat();
             Emgu.CV.CvInvoke.CvtColor(srcImage, threshold_output, ColorConversion.Rgb2Gray);
             Emgu.CV.CvInvoke.CvtColor(srcImage, threshold_output1, ColorConversion.Rgb2Gray);
-            Mat kero1 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(3, 3), new Point(1, 1));
-            Mat k = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
+            Mat kernel3x3 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(3, 3), new Point(1, 1));
+            Mat kernel5x5 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
             CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(9, 9), new Point(1, 1));
-            CvInvoke.MorphologyEx(threshold_output, threshold_output, MorphOp.Blackhat, k, new Point(1, 1), 20, BorderType.Reflect101, new MCvScalar(0, 0, 0));
+            CvInvoke.MorphologyEx(threshold_output, threshold_output, MorphOp.Blackhat, kernel5x5, new Point(1, 1), 20, BorderType.Reflect101, new MCvScalar(0, 0, 0));
 
-            CvInvoke.Dilate(threshold_output1, threshold_output1, kero1, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
-            CvInvoke.MorphologyEx(threshold_output1, threshold_output1, MorphOp.Blackhat, kero1, new Point(1, 1), 50, BorderType.Reflect101, new MCvScalar(0, 0, 0));
+            CvInvoke.Dilate(threshold_output1, threshold_output1, kernel3x3, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
+            CvInvoke.MorphologyEx(threshold_output1, threshold_output1, MorphOp.Blackhat, kernel3x3, new Point(1, 1), 50, BorderType.Reflect101, new MCvScalar(0, 0, 0));
 
 
             CvInvoke.Threshold(threshold_output, threshold_output, 0, 255, ThresholdType.Otsu | ThresholdType.ToZero);
-            CvInvoke.Erode(threshold_output, threshold_output, k, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
+            CvInvoke.Erode(threshold_output, threshold_output, kernel5x5, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
 
 
             CvInvoke.Threshold(threshold_output1, threshold_output1, 0, 255, ThresholdType.Otsu);
-            CvInvoke.Erode(threshold_output1, threshold_output1, k, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
+            CvInvoke.Erode(threshold_output1, threshold_output1, kernel5x5, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
 
-            CvInvoke.Dilate(threshold_output1, threshold_output1, k, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
+            CvInvoke.Dilate(threshold_output1, threshold_output1, kernel5x5, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
 
             double alpha = 0.6;
             double beta = 1.0 - alpha;
             CvInvoke.AddWeighted(threshold_output, alpha,
                 threshold_output1, beta, 0.0, threshold_output, DepthType.Default);
 
-            CvInvoke.Dilate(threshold_output, threshold_output, k, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
+            CvInvoke.Dilate(threshold_output, threshold_output, kernel5x5, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
 
             Emgu.CV.Util.VectorOfVectorOfPoint contours = CommonUtils.GetSelectedContours(threshold_output);
             Mat color_mat = CommonUtils.DrawContours(srcImage, contours);
@@ -73,9 +73,9 @@ namespace GaldeRo.Main
             int starty1 = InitJsonConfig.model.StudentIDConfig.StartY;
             int barx1 = InitJsonConfig.model.StudentIDConfig.BarX;
             int bary1 = InitJsonConfig.model.StudentIDConfig.BarY;
-            int zw_min_area1 = 10;
+            int columnCount1 = 10;
 
-            List<string> lst_str = CommonUtils.GetValueAndDrawGrid_Vertical(color_mat, contours, startx1, bary1, zw_min_area1, starty1, barx1, 10);
+            List<string> lst_str = CommonUtils.GetValueAndDrawGrid_Vertical(color_mat, contours, startx1, bary1, columnCount1, starty1, barx1, 10);
 
             StringBuilder sb = new StringBuilder();
             foreach (var item in lst_str)

@@ -43,10 +43,10 @@ namespace GaldeRo.Main
             int toYA = Utils.InitJsonConfig.model.SubjectiveQuestion.Appraise_DownPosition;
             int toYA2 = Utils.InitJsonConfig.model.SubjectiveQuestion.AppraiseLineUp;
             bool isA = false;
-            int iamgeToX = (int)(Answer.Width * 0.013);//主观题从左向右起始x坐标
+            int imageToX = (int)(Answer.Width * 0.013);//主观题从左向右起始x坐标
             int imageToX2 = (int)(Answer.Width * 0.01);//主观题起始y坐标
             toX = (int)(Answer.Width * 0.97);
-            toY = iamgeToX;
+            toY = imageToX;
             wentLines = imageToX2;
             toH = Utils.InitJsonConfig.model.SubjectiveQuestion.LineHeight;
             toH2 = Utils.InitJsonConfig.model.SubjectiveQuestion.TitleHeight;
@@ -71,19 +71,19 @@ namespace GaldeRo.Main
                     if (detailModel.ScoringMethod == 1)
                     {
                         toX = (int)(Answer.Width * 0.97);
-                        int num6 = 0;
+                        int width = 0;
                         if (detailModel.Percent < 1)
                         {
-                            num6 = (int)(toX * detailModel.Percent) - appraiseBarWidth;
+                            width = (int)(toX * detailModel.Percent) - appraiseBarWidth;
                             if (DRAW_RECT == "Y")
                             {
-                                Answer = CommonUtils.DrawRectangle(Answer, toY + 35, wentLines - toYx, num6 - 35, toH + 2 * toYx);
+                                Answer = CommonUtils.DrawRectangle(Answer, toY + 35, wentLines - toYx, width - 35, toH + 2 * toYx);
                                 CvInvoke.Imshow("Answer", Answer);
                                 CvInvoke.WaitKey(0);
                             }
-                            Mat mat = CommonUtils.CutImage(Answer, toY + 35, wentLines - toYx, num6 - 35, toH + 2 * toYx);
-                            toY += num6;
-                            decimal num7 = -2;
+                            Mat mat = CommonUtils.CutImage(Answer, toY + 35, wentLines - toYx, width - 35, toH + 2 * toYx);
+                            toY += width;
+                            decimal score = -2;
                             if (isA)
                             {
                                 if (DRAW_RECT == "Y")
@@ -92,13 +92,13 @@ namespace GaldeRo.Main
                                     CvInvoke.Imshow("Answer", Answer);
                                     CvInvoke.WaitKey(0);
                                 }
-                                num7 = Appraise.Appraise_TrueOrFalse(CommonUtils.CutImage(Answer, toY, wentLines + toYA, appraiseBarWidth, appraiseBarHeight));
+                                score = Appraise.Appraise_TrueOrFalse(CommonUtils.CutImage(Answer, toY, wentLines + toYA, appraiseBarWidth, appraiseBarHeight));
                             }
-                            Utils.ImageUpload.ImageSave(mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, num7, detailModel.ScoringMethod);                            
+                            Utils.ImageUpload.ImageSave(mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, score, detailModel.ScoringMethod);                            
                             if (detailModel.IsEndLine)
                             {
                                 wentLines += toH;
-                                toY = iamgeToX;
+                                toY = imageToX;
                             }
                             else
                             {
@@ -109,7 +109,7 @@ namespace GaldeRo.Main
                         {
                             if (detailModel.IsCorrectQues)
                             {
-                                decimal num7 = -2;
+                                decimal score = -2;
                                 if (isA)
                                 {
                                     if (DRAW_RECT == "Y")
@@ -118,7 +118,7 @@ namespace GaldeRo.Main
                                         CvInvoke.Imshow("Answer", Answer);
                                         CvInvoke.WaitKey(0);
                                     }
-                                    num7 = Appraise.Appraise_TrueOrFalse(CommonUtils.CutImage(Answer, toY, wentLines + toYA, appraiseBarWidth, appraiseBarHeight));
+                                    score = Appraise.Appraise_TrueOrFalse(CommonUtils.CutImage(Answer, toY, wentLines + toYA, appraiseBarWidth, appraiseBarHeight));
                                     toY += appraiseBarWidth;
                                 }
                                 if (DRAW_RECT == "Y")
@@ -128,11 +128,11 @@ namespace GaldeRo.Main
                                     CvInvoke.WaitKey(0);
                                 }
                                 Mat mat = CommonUtils.CutImage(Answer, toY, wentLines - toYx, toX - appraiseBarWidth, (int)(toH * detailModel.Percent) + 2 * toYx);
-                                Utils.ImageUpload.ImageSave(mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, num7, detailModel.ScoringMethod);
+                                Utils.ImageUpload.ImageSave(mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, score, detailModel.ScoringMethod);
                                 if (detailModel.IsEndLine)
                                 {
                                     wentLines += (int)(toH * detailModel.Percent);
-                                    toY = iamgeToX;
+                                    toY = imageToX;
                                 }
                             }
                         }
@@ -140,7 +140,7 @@ namespace GaldeRo.Main
                         {
                             if (detailModel.IsCorrectQues)
                             {
-                                decimal num7 = -2;
+                                decimal score = -2;
                                 if (isA)
                                 {
                                     if (DRAW_RECT == "Y")
@@ -149,7 +149,7 @@ namespace GaldeRo.Main
                                         CvInvoke.Imshow("Answer", Answer);
                                         CvInvoke.WaitKey(0);
                                     }
-                                    num7 = Appraise.Appraise_TrueOrFalse(CommonUtils.CutImage(Answer, toY, wentLines + toYA, appraiseBarWidth, appraiseBarHeight));
+                                    score = Appraise.Appraise_TrueOrFalse(CommonUtils.CutImage(Answer, toY, wentLines + toYA, appraiseBarWidth, appraiseBarHeight));
                                     toY += appraiseBarWidth;
                                 }
                                 if (DRAW_RECT == "Y")
@@ -159,25 +159,25 @@ namespace GaldeRo.Main
                                     CvInvoke.WaitKey(0);
                                 }
                                 Mat mat = CommonUtils.CutImage(Answer, toY, wentLines - toYx, toX - appraiseBarWidth, toH + 2 * toYx + 5);
-                                Utils.ImageUpload.ImageSave(mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, num7, detailModel.ScoringMethod);
+                                Utils.ImageUpload.ImageSave(mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, score, detailModel.ScoringMethod);
                                 if (detailModel.IsEndLine)
                                 {
                                     wentLines += toH;
-                                    toY = iamgeToX;
+                                    toY = imageToX;
                                 }
                             }
                             else
                             {
-                                num6 = toX - appraiseBarWidth;
+                                width = toX - appraiseBarWidth;
                                 if (DRAW_RECT == "Y")
                                 {
-                                    Answer = CommonUtils.DrawRectangle(Answer, toY, wentLines - toYx, num6, toH + 2 * toYx);
+                                    Answer = CommonUtils.DrawRectangle(Answer, toY, wentLines - toYx, width, toH + 2 * toYx);
                                     CvInvoke.Imshow("Answer", Answer);
                                     CvInvoke.WaitKey(0);
                                 }
-                                Mat mat = CommonUtils.CutImage(Answer, toY, wentLines - toYx, num6, toH + 2 * toYx);
-                                toY += num6;
-                                decimal num7 = -2;
+                                Mat mat = CommonUtils.CutImage(Answer, toY, wentLines - toYx, width, toH + 2 * toYx);
+                                toY += width;
+                                decimal score = -2;
                                 if (isA)
                                 {
                                     if (DRAW_RECT == "Y")
@@ -186,14 +186,14 @@ namespace GaldeRo.Main
                                         CvInvoke.Imshow("Answer", Answer);
                                         CvInvoke.WaitKey(0);
                                     }
-                                    num7 = Appraise.Appraise_TrueOrFalse(CommonUtils.CutImage(Answer, toY, wentLines + toYA, appraiseBarWidth, appraiseBarHeight));
+                                    score = Appraise.Appraise_TrueOrFalse(CommonUtils.CutImage(Answer, toY, wentLines + toYA, appraiseBarWidth, appraiseBarHeight));
                                 }
                                 Utils.ImageUpload.ImageSave(
-                                    mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, num7, detailModel.ScoringMethod);
+                                    mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, score, detailModel.ScoringMethod);
                                 if (detailModel.IsEndLine)
                                 {
                                     wentLines += toH;
-                                    toY = iamgeToX;
+                                    toY = imageToX;
                                 }
                                 else
                                 {
@@ -206,7 +206,7 @@ namespace GaldeRo.Main
                     else if (detailModel.ScoringMethod == 2)
                     {
                         toX = (int)(Answer.Width * 0.98);
-                        decimal num6 = -2;
+                        decimal score = -2;
                         if (!detailModel.Text.Contains("$2") && isA)
                         {
                             if (DRAW_RECT == "Y")
@@ -217,7 +217,7 @@ namespace GaldeRo.Main
                             }
                             Mat mat = CommonUtils.CutImage(Answer, toY - toYA2, wentLines, appraiseLineWidth, appraiseLineHeight);
                             CvInvoke.Resize(mat, mat, new Size(852, 41), 0, 0, Inter.Cubic);
-                            num6 = Appraise.Appraise_Score(mat);
+                            score = Appraise.Appraise_Score(mat);
                             wentLines += appraiseLineHeight;
                         }
                         if (detailModel.Percent >= 1)
@@ -232,7 +232,7 @@ namespace GaldeRo.Main
                                         CvInvoke.Imshow("Answer", Answer);
                                         CvInvoke.WaitKey(0);
                                     }
-                                    Utils.ImageUpload.ImageSave(CommonUtils.CutImage(Answer, 0, wentLines - toYx, Answer.Width, (int)(toH * detailModel.Percent) + 2 * toYx), SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, num6, detailModel.ScoringMethod);
+                                    Utils.ImageUpload.ImageSave(CommonUtils.CutImage(Answer, 0, wentLines - toYx, Answer.Width, (int)(toH * detailModel.Percent) + 2 * toYx), SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, score, detailModel.ScoringMethod);
                                 }
                                 else
                                 {
@@ -271,13 +271,13 @@ namespace GaldeRo.Main
                                     Mat structElement = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
                                     CvInvoke.MorphologyEx(mat3, mat3, MorphOp.Blackhat, structElement, new Point(1, 1), 20, BorderType.Reflect101, new MCvScalar(0.0, 0.0, 0.0));
                                     CvInvoke.Threshold(mat3, mat3, 0.0, 255.0, ThresholdType.Otsu | ThresholdType.ToZero);
-                                    Point[] gravityOfContours = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours1(mat3));
-                                    Point[] array = gravityOfContours.OrderBy((Point o) => o.Y).ToArray();
-                                    Point[] array2 = gravityOfContours.OrderBy((Point o) => o.X).ToArray();
-                                    for (int j = 0; j < array.Length; j++)
+                                    Point[] gravityOfContours = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours_Permissive(mat3));
+                                    Point[] YOrderList = gravityOfContours.OrderBy((Point o) => o.Y).ToArray();
+                                    Point[] XOrderList = gravityOfContours.OrderBy((Point o) => o.X).ToArray();
+                                    for (int j = 0; j < YOrderList.Length; j++)
                                     {
-                                        int iToX2 = array2[j].X - 7;
-                                        int iToY2 = array[j].Y - 20;
+                                        int iToX2 = XOrderList[j].X - 7;
+                                        int iToY2 = YOrderList[j].Y - 20;
                                         int iH3 = 850;
                                         int iH4 = 38;
                                         if (DRAW_RECT == "Y")
@@ -287,8 +287,8 @@ namespace GaldeRo.Main
                                             CvInvoke.WaitKey(0);
                                         }
                                         Mat mat4 = CommonUtils.CutImage(mat, iToX2, iToY2, iH3, iH4);
-                                        string PonitIndex = Convert.ToString(int.Parse(detailModel.Text) + j);
-                                        Utils.ImageUpload.ImageSave(mat4, SourceImagePath, PonitIndex, PaperCode, PageIndex, XH, num6, detailModel.ScoringMethod);
+                                        string PointIndex = Convert.ToString(int.Parse(detailModel.Text) + j);
+                                        Utils.ImageUpload.ImageSave(mat4, SourceImagePath, PointIndex, PaperCode, PageIndex, XH, score, detailModel.ScoringMethod);
                                     }
 
                                 }
@@ -306,7 +306,7 @@ namespace GaldeRo.Main
                                 {
                                     mat = CommonUtils.DrawOverride(mat, 0, 20, "TH");
                                 }
-                                Utils.ImageUpload.ImageSave(mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, num6, detailModel.ScoringMethod);
+                                Utils.ImageUpload.ImageSave(mat, SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, score, detailModel.ScoringMethod);
                             }
                             if (detailModel.IsEndLine)
                             {
@@ -322,11 +322,11 @@ namespace GaldeRo.Main
                                 CvInvoke.WaitKey(0);
                             }
                             Mat mat = CommonUtils.CutImage(Answer, toY, wentLines - toYx, (int)(toX * detailModel.Percent), toH + 2 * toYx);
-                            Utils.ImageUpload.ImageSave(CommonUtils.DrawOverride(mat, 0, 20, "TH"), SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, num6, detailModel.ScoringMethod);
+                            Utils.ImageUpload.ImageSave(CommonUtils.DrawOverride(mat, 0, 20, "TH"), SourceImagePath, detailModel.Text, PaperCode, PageIndex, XH, score, detailModel.ScoringMethod);
                             if (detailModel.IsEndLine)
                             {
                                 wentLines += toH;
-                                toY = iamgeToX;
+                                toY = imageToX;
                             }
                             else
                             {
@@ -351,7 +351,7 @@ namespace GaldeRo.Main
                             if (detailModel.IsEndLine)
                             {
                                 wentLines += toH;
-                                toY = iamgeToX;
+                                toY = imageToX;
                             }
                             else
                             {
@@ -372,7 +372,7 @@ namespace GaldeRo.Main
                             if (detailModel.IsEndLine)
                             {
                                 wentLines += (int)(toH * detailModel.Percent);
-                                toY = iamgeToX;
+                                toY = imageToX;
                             }
                         }
                     }

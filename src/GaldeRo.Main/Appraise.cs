@@ -53,8 +53,8 @@ namespace GaldeRo.Main
         CvInvoke.InRange(hsv, lowerb, upperb, mat_mask_red);
         CvInvoke.MedianBlur(mat_mask_red, mat_mask_red, 1);
 
-        Mat element3x3 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(2, 2));
-        CvInvoke.Dilate(mat_mask_red, mat_mask_red, element3x3, new Point(1, 1), 1, BorderType.Default, new MCvScalar(0, 0, 0));
+        Mat element5x5 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(2, 2));
+        CvInvoke.Dilate(mat_mask_red, mat_mask_red, element5x5, new Point(1, 1), 1, BorderType.Default, new MCvScalar(0, 0, 0));
 
         VectorOfVectorOfPoint contours = new VectorOfVectorOfPoint();
         VectorOfRect boundingBox = new VectorOfRect();
@@ -83,8 +83,8 @@ namespace GaldeRo.Main
         //根据轮廓得到具体的值
         int[] targetValues = CommonUtils.GetTargetValues_Appraise(selectedContours, startX, height, cardWidth, oneLength, width);
         decimal[] allValues = new decimal[] { 50, 40, 30, 20, 10, 0, 9, 8, 7, 6, 5, 4, 3, 2, 1, 0, 0, 0.5m };
-        decimal str = CommonUtils.GetStringOfIntArray_Appraise(targetValues, allValues);
-        return str;
+        decimal score = CommonUtils.GetStringOfIntArray_Appraise(targetValues, allValues);
+        return score;
       }
       catch (Exception e)
       {
@@ -117,8 +117,8 @@ namespace GaldeRo.Main
         var upperb = new ScalarArray(new MCvScalar(h_max_red, s_max_red, v_max_red));
         CvInvoke.CvtColor(img, hsv, ColorConversion.Bgr2Hsv, 0);
         CvInvoke.InRange(hsv, lowerb, upperb, mat_mask_red);
-        Mat element5x5 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(9, 9), new Point(2, 2));
-        CvInvoke.Dilate(mat_mask_red, mat_mask_red, element5x5, new Point(1, 1), 1, BorderType.Default, new MCvScalar(0, 0, 0));
+        Mat element9x9 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(9, 9), new Point(2, 2));
+        CvInvoke.Dilate(mat_mask_red, mat_mask_red, element9x9, new Point(1, 1), 1, BorderType.Default, new MCvScalar(0, 0, 0));
 
         VectorOfVectorOfPoint contours = new VectorOfVectorOfPoint();
         VectorOfRect boundingBox = new VectorOfRect();

@@ -316,7 +316,7 @@ namespace GaldeRo.Main
         /// </summary>
         /// <param name="mat"></param>
         /// <returns></returns>
-        public static Point[] GetFourConnerPoint(Mat mat)
+        public static Point[] GetFourCornerPoint(Mat mat)
         {
             VectorOfVectorOfPoint contours = new VectorOfVectorOfPoint();
             VectorOfVectorOfPoint contours1 = new VectorOfVectorOfPoint();
@@ -340,13 +340,13 @@ namespace GaldeRo.Main
                     points.Add(new PointVo { X = rect.X, Point = new Point(rect.X, rect.Y) });
                 }
             }
-            var desLIst = points.OrderByDescending(r => r.X).ToList();
+            var desList = points.OrderByDescending(r => r.X).ToList();
             List<Point> p = new List<Point>
             {
-                desLIst[0].Point,
-                desLIst[1].Point,
-                desLIst.LastOrDefault().Point,
-                desLIst[points.Count-2].Point
+                desList[0].Point,
+                desList[1].Point,
+                desList.LastOrDefault().Point,
+                desList[points.Count-2].Point
             };
 
             return p.ToArray();
@@ -567,16 +567,16 @@ namespace GaldeRo.Main
                     points.Add(new VectorOfPointVo { X = rect.X, VectorOfPoint = contours[i] });
                 }
             }
-            var desLIst = points.OrderByDescending(r => r.X).ToList();
-            contours1.Push(desLIst[0].VectorOfPoint);
-            contours1.Push(desLIst[1].VectorOfPoint);
-            contours1.Push(desLIst.LastOrDefault().VectorOfPoint);
-            contours1.Push(desLIst[points.Count - 2].VectorOfPoint);
+            var desList = points.OrderByDescending(r => r.X).ToList();
+            contours1.Push(desList[0].VectorOfPoint);
+            contours1.Push(desList[1].VectorOfPoint);
+            contours1.Push(desList.LastOrDefault().VectorOfPoint);
+            contours1.Push(desList[points.Count - 2].VectorOfPoint);
             return contours1;
 
         }
         //获取筛选后的轮廓
-        public static VectorOfVectorOfPoint GetSelectedContours0(Mat mat)
+        public static VectorOfVectorOfPoint GetSelectedContours_Marks(Mat mat)
         {
             VectorOfVectorOfPoint contours = new VectorOfVectorOfPoint();
             VectorOfVectorOfPoint selected_contours = new VectorOfVectorOfPoint();
@@ -602,7 +602,7 @@ namespace GaldeRo.Main
             return selected_contours;
         }
         //获取筛选后的轮廓_permissive
-        public static VectorOfVectorOfPoint GetSelectedContours1(Mat mat)
+        public static VectorOfVectorOfPoint GetSelectedContours_Permissive(Mat mat)
         {
             VectorOfVectorOfPoint contours = new VectorOfVectorOfPoint();
             VectorOfVectorOfPoint selected_contours = new VectorOfVectorOfPoint();
@@ -1042,7 +1042,7 @@ namespace GaldeRo.Main
         /// </summary>
         /// <param name="arr">要转换的整型数组</param>
         /// <returns></returns>
-        public static decimal GetStringOfIntArray_Appraise(int[] arr, decimal[] StringArr)
+        public static decimal GetStringOfIntArray_Appraise(int[] arr, decimal[] ValueArr)
         {
             decimal ret = 0;
             if (arr.Length == 0)
@@ -1053,7 +1053,7 @@ namespace GaldeRo.Main
             {
                 foreach (var item in arr)
                 {
-                    ret += StringArr[item];
+                    ret += ValueArr[item];
                 }
                 return ret;
             }
@@ -1101,7 +1101,7 @@ namespace GaldeRo.Main
                 return 0;
             }
         }
-        public static Mat rotateImage1(Mat src, double degree)
+        public static Mat RotateImage(Mat src, double degree)
         {
             double angle = degree * Math.PI / 180;
             double sinAngle = Math.Sin(angle);// 弧度值

@@ -54,7 +54,7 @@ namespace GaldeRo.Main
       //Otsu阈值
       CvInvoke.Threshold(refineImg, refineImg, 0, 255, ThresholdType.Otsu);
 
-      var pointsBySort = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours0(refineImg)).OrderBy(o => o.X).ToArray();
+      var pointsBySort = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours_Marks(refineImg)).OrderBy(o => o.X).ToArray();
 
       //左边坐标并修正
       Point point1 = pointsBySort[0];

@@ -76,15 +76,15 @@ namespace GaldeRo.Main
             }
             if (!string.IsNullOrEmpty(FileNames))
             {
-                string[] FileName = FileNames.Split(';');
+                string[] FileNameArray = FileNames.Split(';');
 
-                double PerOneper = (double)20 / FileName.Length;
+                double PercentEach = (double)20 / FileNameArray.Length;
 
-                if (FileName.Length > 50)
+                if (FileNameArray.Length > 50)
                 {
                     Minute = 3;
                 }
-                else if (FileName.Length <= 50 && FileName.Length >= 20)
+                else if (FileNameArray.Length <= 50 && FileNameArray.Length >= 20)
                 {
                     Minute = 2;
                 }
@@ -93,29 +93,29 @@ namespace GaldeRo.Main
                     Minute = 1;
                 }
 
-                foreach (string Files in FileName)
+                foreach (string FileName in FileNameArray)
                 {
-                    string FileNomal = Path + Files;
+                    string FilePath = Path + FileName;
 
-                    if (AS_TempFile.GetDestinationPath(FileNomal) == "")
+                    if (AS_TempFile.GetDestinationPath(FilePath) == "")
                     {
-                        FileNomal = AS_TempFile.CopyFile(FileNomal, ConfigHelper.ValueItem("TEMP_FOLDER"), true);
+                        FilePath = AS_TempFile.CopyFile(FilePath, ConfigHelper.ValueItem("TEMP_FOLDER"), true);
                     }
                     else
                     {
-                        FileNomal = AS_TempFile.GetDestinationPath(FileNomal);
+                        FilePath = AS_TempFile.GetDestinationPath(FilePath);
                     }
 
                     ResultData rd = new ResultData();
                     string result = "";
 
-                    AS_Main wh = new AS_Main();
-                    AS_BaseInfo BaseInfoModel = new AS_BaseInfo();
+                    AS_Main asMain = new AS_Main();
+                    AS_BaseInfo BaseInfo = new AS_BaseInfo();
                     try
                     {
-                        Mat Source = CvInvoke.Imread(FileNomal, Emgu.CV.CvEnum.LoadImageType.Unchanged);
-                        Mat OriginSource = CvInvoke.Imread(FileNomal, Emgu.CV.CvEnum.LoadImageType.Unchanged);
-                        Mat NewImageSource = CvInvoke.Imread(FileNomal, Emgu.CV.CvEnum.LoadImageType.Unchanged);
+                        Mat Source = CvInvoke.Imread(FilePath, Emgu.CV.CvEnum.LoadImageType.Unchanged);
+                        Mat OriginSource = CvInvoke.Imread(FilePath, Emgu.CV.CvEnum.LoadImageType.Unchanged);
+                        Mat NewImageSource = CvInvoke.Imread(FilePath, Emgu.CV.CvEnum.LoadImageType.Unchanged);
                         if (Source.NumberOfChannels == 1)
                         {
                             CvInvoke.CvtColor(Source, Source, ColorConversion.Gray2Bgr);
@@ -187,52 +187,27 @@ namespace GaldeRo.Main
                         CvInvoke.MorphologyEx(NewImageSource, NewImageSource, MorphOp.Blackhat, element1, new Point(1, 1), 10, BorderType.Reflect101, new MCvScalar(0, 0, 0));
                         CvInvoke.Threshold(NewImageSource, NewImageSource, 0, 255, ThresholdType.Otsu);
                         CvInvoke.WaitKey();
-                        Point[] srcTriangle = CommonUtils.GetFourConnerPoint(NewImageSource);
+                        Point[] CornerPoints = CommonUtils.GetFourCornerPoint(NewImageSource);
                         OriginSource.Dispose();
                         NewImageSource.Dispose();
                         using (Mat Loaded = Source)
                         {
-                            Source = CommonUtils.MyWarpPerspective(Loaded, srcTriangle);
+                            Source = CommonUtils.MyWarpPerspective(Loaded, CornerPoints);
                         }
 
                         if (PaperType == "A3")
                         {
                             CvInvoke.Resize(Source, Source, new Size(2400, 1700), 0, 0, Inter.Cubic);
 
-                            Mat rm1 = new Mat();
-                            Mat rm2 = new Mat();
+                            Mat LeftPage = new Mat();
+                            Mat RightPage = new Mat();
 
-                            CutA3.Cut(Source, out rm1, out rm2);
+                            CutA3.Cut(Source, out LeftPage, out RightPage);
 
-                            BaseInfoModel baseInfo1 = BaseInfoModel.Process(rm1, PaperType);
+                            BaseInfoModel baseInfo1 = BaseInfo.Process(LeftPage, PaperType);
 
-                            FileNomal = AS_TempFile.GetSourcePath(FileNomal);
-                            result = wh.MainStep(rm1, FileNomal, baseInfo1, out rd, AppraiseFlag);
-
-                            //这里需要加一个判断，如果返回值是2，就是证明没有解析到二维码
-                            //出现这种情况时也要保存学生作答区
-                            if (result == "2")
-                            {
-                                if (!WaitPush.Any(o => o.File == rd.File))
-                                {
-                                    WaitPush.Add(rd);
-                                }
-                                else
-                                {
-                                    WaitPush.First(o => o.File == rd.File).StuAnswer.AddRange(rd.StuAnswer);
-                                }
-                                dic.TryAdd(FileNomal, result);
-                            }
-                            else if (result == "8888")
-                            {
-                                dic.TryAdd(FileNomal, result);
-                            }
-                            else
-                            {
-                                dic.TryAdd(FileNomal, result);
-                            }
-
-                            result = wh.MainStep(rm2, FileNomal, baseInfo1, out rd, AppraiseFlag);
+                            FilePath = AS_TempFile.GetSourcePath(FilePath);
+                            result = asMain.MainStep(LeftPage, FilePath, baseInfo1, out rd, AppraiseFlag);
 
                             //这里需要加一个判断，如果返回值是2，就是证明没有解析到二维码
                             //出现这种情况时也要保存学生作答区
@@ -246,28 +221,53 @@ namespace GaldeRo.Main
                                 {
                                     WaitPush.First(o => o.File == rd.File).StuAnswer.AddRange(rd.StuAnswer);
                                 }
-                                dic.TryAdd(FileNomal, result);
+                                dic.TryAdd(FilePath, result);
                             }
                             else if (result == "8888")
                             {
-                                dic.TryAdd(FileNomal, result);
+                                dic.TryAdd(FilePath, result);
                             }
                             else
                             {
-                                dic.TryAdd(FileNomal, result);
+                                dic.TryAdd(FilePath, result);
+                            }
+
+                            result = asMain.MainStep(RightPage, FilePath, baseInfo1, out rd, AppraiseFlag);
+
+                            //这里需要加一个判断，如果返回值是2，就是证明没有解析到二维码
+                            //出现这种情况时也要保存学生作答区
+                            if (result == "2")
+                            {
+                                if (!WaitPush.Any(o => o.File == rd.File))
+                                {
+                                    WaitPush.Add(rd);
+                                }
+                                else
+                                {
+                                    WaitPush.First(o => o.File == rd.File).StuAnswer.AddRange(rd.StuAnswer);
+                                }
+                                dic.TryAdd(FilePath, result);
+                            }
+                            else if (result == "8888")
+                            {
+                                dic.TryAdd(FilePath, result);
+                            }
+                            else
+                            {
+                                dic.TryAdd(FilePath, result);
                             }
                             CallBackUrl = baseInfo1.AnswerFeature.AnswerSheetBaseInfo.CallBackUrl;
-                            rm1.Dispose();
-                            rm2.Dispose();
+                            LeftPage.Dispose();
+                            RightPage.Dispose();
                         }
                         else
                         {
                             CvInvoke.Resize(Source, Source, new Size(1200, 1700), 0, 0, Inter.Cubic);
 
-                            BaseInfoModel baseInfo2 = BaseInfoModel.Process(Source, PaperType);
+                            BaseInfoModel baseInfo2 = BaseInfo.Process(Source, PaperType);
 
-                            FileNomal = AS_TempFile.GetSourcePath(FileNomal);
-                            result = wh.MainStep(Source, FileNomal, baseInfo2, out rd, AppraiseFlag);
+                            FilePath = AS_TempFile.GetSourcePath(FilePath);
+                            result = asMain.MainStep(Source, FilePath, baseInfo2, out rd, AppraiseFlag);
 
                             CallBackUrl = baseInfo2.AnswerFeature.AnswerSheetBaseInfo.CallBackUrl;
                             //这里需要加一个判断，如果返回值是2，就是证明没有解析到二维码
@@ -286,18 +286,18 @@ namespace GaldeRo.Main
                             }
                             else if (result == "8888")
                             {
-                                dic.TryAdd(FileNomal, result);
+                                dic.TryAdd(FilePath, result);
                             }
                             else
                             {
-                                dic.TryAdd(FileNomal, result);
+                                dic.TryAdd(FilePath, result);
                             }
                         }
                         Source.Dispose();
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.Error(AS_TempFile.GetSourcePath(FileNomal) + "识别异常，堆栈信息为：\\n" + ex.StackTrace);
+                        LogHelper.Error(AS_TempFile.GetSourcePath(FilePath) + "识别异常，堆栈信息为：\\n" + ex.StackTrace);
                         result = "-2";
                         if (ex.Message.StartsWith("二维码"))
                         {
@@ -307,12 +307,12 @@ namespace GaldeRo.Main
                         {
                             result = "二维码查询异常";
                         }
-                        dic.TryAdd(AS_TempFile.GetSourcePath(FileNomal), result);
+                        dic.TryAdd(AS_TempFile.GetSourcePath(FilePath), result);
                     }
 
                     //完成20%
 
-                    Percent += PerOneper;
+                    Percent += PercentEach;
                 }
             }
 
@@ -384,7 +384,7 @@ namespace GaldeRo.Main
                 //判断是否达到识别客观题条件
                 foreach (var x in WaitPush)
                 {
-                    double PerOneper = (double)60 / WaitPush.Count;
+                    double PercentEach = (double)60 / WaitPush.Count;
                     string path = "";
 
                     path = Hanvon_OCR.StitchImage_Hanvon(x.StuAnswer, x.StuID);
@@ -405,7 +405,7 @@ namespace GaldeRo.Main
                     }
 
                     //完成98%
-                    Percent += PerOneper;
+                    Percent += PercentEach;
                 }
             }
 
@@ -448,19 +448,19 @@ namespace GaldeRo.Main
             foreach (StuAnswer x in NeedMerge)
             {
 
-                string Para1_ImagePath = x.ImagePath.Replace("!D2", "!D1");
-                string Sour1 = x.ImagePath;
+                string FirstImagePath = x.ImagePath.Replace("!D2", "!D1");
+                string SecondImagePath = x.ImagePath;
                 foreach (ResultData wp in WaitPush)
                 {
-                    if (wp.StuAnswer.Any(o => !string.IsNullOrEmpty(o.ImagePath) && o.ImagePath.Contains(Para1_ImagePath)))
+                    if (wp.StuAnswer.Any(o => !string.IsNullOrEmpty(o.ImagePath) && o.ImagePath.Contains(FirstImagePath)))
                     {
-                        StuAnswer End = wp.StuAnswer.First(o => !string.IsNullOrEmpty(o.ImagePath) && o.ImagePath.Contains(Para1_ImagePath));
+                        StuAnswer End = wp.StuAnswer.First(o => !string.IsNullOrEmpty(o.ImagePath) && o.ImagePath.Contains(FirstImagePath));
                         End.DistinguishResult = End.DistinguishResult + "\u2063" + x.DistinguishResult;
                         End.Index = End.Index.Replace("!D1", "");
                         End.ShowIndex = End.ShowIndex.Replace("!D1", "");
                         End.SortIndex = End.SortIndex.Replace("!D1", "");
                         End.ImagePath = End.ImagePath.Replace("!D1", "");
-                        Mat mat = ImageStitcher.StitchImage(Para1_ImagePath, Sour1);
+                        Mat mat = ImageStitcher.StitchImage(FirstImagePath, SecondImagePath);
                         CvInvoke.Imwrite(End.ImagePath, mat);
                         mat.Dispose();
                     }
@@ -480,7 +480,7 @@ namespace GaldeRo.Main
 
             for (int i = 0; i < WaitPush.Count; i++)
             {
-                double PerOneper = (double)20 / WaitPush.Count;
+                double PercentEach = (double)20 / WaitPush.Count;
                 List<StuAnswer> lsa = WaitPush[i].StuAnswer;
                 for (int j = 0; j < lsa.Count; j++)
                 {
@@ -493,7 +493,7 @@ namespace GaldeRo.Main
                     //图片传输
                 }
                 //完成100%
-                Percent += PerOneper;
+                Percent += PercentEach;
             }
 
             Percent = 100;
@@ -524,28 +524,28 @@ namespace GaldeRo.Main
 
             if (WaitPush.Count > 0)
             {
-                string ss = Newtonsoft.Json.JsonConvert.SerializeObject(WaitPush);
+                string PushJson = Newtonsoft.Json.JsonConvert.SerializeObject(WaitPush);
 
                 string url = CallBackUrl;
 
-                string Cstr = Newtonsoft.Json.JsonConvert.SerializeObject(new
+                string CompressedJson = Newtonsoft.Json.JsonConvert.SerializeObject(new
                 {
-                    Data = ZlibCompress.CompressString(ss)
+                    Data = ZlibCompress.CompressString(PushJson)
                 });
 
-                LogHelper.UploadInfoLog("明文：" + ss + "\n密文：" + Cstr);
+                LogHelper.UploadInfoLog("明文：" + PushJson + "\n密文：" + CompressedJson);
 
                 string result = "";
                 if (!string.IsNullOrEmpty(url))
                 {
-                    result = new HttpClientHelper().Post(url, new StringContent(Cstr, Encoding.UTF8, "application/json"), null);
+                    result = new HttpClientHelper().Post(url, new StringContent(CompressedJson, Encoding.UTF8, "application/json"), null);
                 }
 
                 if (!string.IsNullOrEmpty(result))
                 {
                     if (ConfigHelper.ValueItem("SHOW_LOG") == "Y")
                     {
-                        LogHelper.Msg("推送JSON:" + ss + "\nUrl:" + url + "\nFinalJson:" + Cstr + "\nResponse:" + result + "\n");
+                        LogHelper.Msg("推送JSON:" + PushJson + "\nUrl:" + url + "\nFinalJson:" + CompressedJson + "\nResponse:" + result + "\n");
                     }
 
                     Model.Output.TranModel tm = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.Output.TranModel>(result);
@@ -573,18 +573,18 @@ namespace GaldeRo.Main
 
                     foreach (var x in r)
                     {
-                        string path11 = x.Path;
+                        string FilePath = x.Path;
                         if (x.Result == "1")
                         {
-                            dic.TryUpdate(path11, "1", "2");
+                            dic.TryUpdate(FilePath, "1", "2");
                         }
                         else if (x.Result == "-106")
                         {
-                            dic.TryUpdate(path11, "1", "2");
+                            dic.TryUpdate(FilePath, "1", "2");
                         }
                         else
                         {
-                            dic.TryUpdate(path11, x.Result, "2");
+                            dic.TryUpdate(FilePath, x.Result, "2");
                         }
                     }
                 }

@@ -48,7 +48,7 @@ namespace GaldeRo.Main
                 Mat element = CvInvoke.GetStructuringElement(Emgu.CV.CvEnum.ElementShape.Rectangle, new Size(7, 7), new Point(1, 1));
                 CvInvoke.MorphologyEx(img0, img0, Emgu.CV.CvEnum.MorphOp.Blackhat, element, new Point(1, 1), 20, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
                 CvInvoke.Threshold(img0, img0, 0, 255, Emgu.CV.CvEnum.ThresholdType.Otsu);
-                Point[] contours0Gravitys = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours0(img0));
+                Point[] contours0Gravitys = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours_Marks(img0));
                 Point[] YOrderList = contours0Gravitys.OrderBy(o => o.Y).ToArray();//平面Y轴从上往下找 排序
                 Point[] XOrderList = contours0Gravitys.OrderBy(o => o.X).ToArray();//平面X轴从左到右找 排序
                 int _X1 = YOrderList[0].X + 50;
@@ -73,7 +73,7 @@ namespace GaldeRo.Main
                 Mat element2 = CvInvoke.GetStructuringElement(Emgu.CV.CvEnum.ElementShape.Rectangle, new Size(15, 15), new Point(1, 1));
                 CvInvoke.Dilate(img1, img1, element2, new Point(1, 1), 1, BorderType.Default, new MCvScalar(0, 0, 0));
                 CvInvoke.Threshold(img1, img1, 0, 255, Emgu.CV.CvEnum.ThresholdType.Otsu);
-                var contour2 = CommonUtils.GetSelectedContours1(img1);
+                var contour2 = CommonUtils.GetSelectedContours_Permissive(img1);
                 j += contour2.Size;
                 if (j < 1)
                 {

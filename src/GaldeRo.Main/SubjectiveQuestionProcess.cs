@@ -26,7 +26,7 @@ namespace GaldeRo.Main
         public static List<ResultData> Process(List<ResultData> rdl, List<ErrorStudent> esl, List<AssociateDetail> AssociateDetailList)
         {
             string tempimgfolder = ConfigHelper.ValueItem("TEMPIMG_FOLDER");
-            var preSubjectivetList = ImageUpload.QuestionScore;
+            var preSubjectiveList = ImageUpload.QuestionScore;
             var preSubjectiveList2 = new List<StuAnswerImgScoreModel>();
             bool hasOnlyOneBigSubjective = true;//是否是只有一道主观题
             foreach (var errorStudent in esl)
@@ -40,9 +40,9 @@ namespace GaldeRo.Main
                 {
                     rdl.First(o => o.File == errorStudent.SrcImgPath).StuID = errorStudent.RightXH;
                 }
-                if (preSubjectivetList.Any(o => o.SourceImagePath == errorStudent.SrcImgPath))
+                if (preSubjectiveList.Any(o => o.SourceImagePath == errorStudent.SrcImgPath))
                 {
-                    foreach (var preSubjective in preSubjectivetList.Where(o => o.SourceImagePath == errorStudent.SrcImgPath).ToList())
+                    foreach (var preSubjective in preSubjectiveList.Where(o => o.SourceImagePath == errorStudent.SrcImgPath).ToList())
                     {
                         if (preSubjective.XH == errorStudent.ErrorXH)
                         {
@@ -53,18 +53,18 @@ namespace GaldeRo.Main
                 }
             }
 
-            foreach (var model in preSubjectivetList)
+            foreach (var model in preSubjectiveList)
             {
                 if (model.QuestionIndex.Contains("$1"))
                 {
                     string NewQuestionIndex = model.QuestionIndex.Replace("$1", "");
                     string AnotherQuestionIndex = model.QuestionIndex.Replace("$1", "$2");
                     var NewTempStorePath = model.TempStorePath.Replace("$1", "");
-                    if (!preSubjectivetList.Any(o => o.QuestionIndex == NewQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH) && !preSubjectiveList2.Any(o => o.QuestionIndex == NewQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH))
+                    if (!preSubjectiveList.Any(o => o.QuestionIndex == NewQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH) && !preSubjectiveList2.Any(o => o.QuestionIndex == NewQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH))
                     {
-                        if (preSubjectivetList.Any(o => o.QuestionIndex == AnotherQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH))
+                        if (preSubjectiveList.Any(o => o.QuestionIndex == AnotherQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH))
                         {
-                            var second = preSubjectivetList.First(o => o.QuestionIndex == AnotherQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH);
+                            var second = preSubjectiveList.First(o => o.QuestionIndex == AnotherQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH);
                             var firstPath = model.TempStorePath;
                             var secondPath = second.TempStorePath;
                             var img = ImageStitcher.StitchImage(firstPath, secondPath);
@@ -107,11 +107,11 @@ namespace GaldeRo.Main
                     string NewQuestionIndex = model.QuestionIndex.Replace("$2", "");
                     string AnotherQuestionIndex = model.QuestionIndex.Replace("$2", "$1");
                     var NewTempStorePath = model.TempStorePath.Replace("$2", "");
-                    if (!preSubjectivetList.Any(o => o.QuestionIndex == NewQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH) && !preSubjectiveList2.Any(o => o.QuestionIndex == NewQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH))
+                    if (!preSubjectiveList.Any(o => o.QuestionIndex == NewQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH) && !preSubjectiveList2.Any(o => o.QuestionIndex == NewQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH))
                     {
-                        if (preSubjectivetList.Any(o => o.QuestionIndex == AnotherQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH))
+                        if (preSubjectiveList.Any(o => o.QuestionIndex == AnotherQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH))
                         {
-                            var second = preSubjectivetList.First(o => o.QuestionIndex == AnotherQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH);
+                            var second = preSubjectiveList.First(o => o.QuestionIndex == AnotherQuestionIndex && o.PaperCode == model.PaperCode && o.XH == model.XH);
                             var firstPath = second.TempStorePath;
                             var secondPath = model.TempStorePath;
                             var img = ImageStitcher.StitchImage(firstPath, secondPath);

@@ -133,7 +133,7 @@ namespace GaldeRo.Tests
             EmguMat warped = CommonUtils.MyWarpPerspective(src, CommonUtils.GetBoundaryOfPic(src));
             Assert.InRange(warped.Width, 375, 415);
             Assert.InRange(warped.Height, 335, 365);
-            EmguMat turned = CommonUtils.rotateImage1(warped, 90);
+            EmguMat turned = CommonUtils.RotateImage(warped, 90);
             Assert.Equal((warped.Height, warped.Width), (turned.Width, turned.Height));
             var marks = new[] { new Point(50, 50), new Point(500, 50), new Point(500, 400) }.Select(p =>
             {

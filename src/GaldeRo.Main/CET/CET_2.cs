@@ -63,9 +63,9 @@ namespace GaldeRo.Main.CET
             CvInvoke.CvtColor(Answer, gray_1, ColorConversion.Rgb2Gray);
             Mat element3 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new System.Drawing.Size(3, 3), new Point(1, 1));
             Mat element = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new System.Drawing.Size(5, 5), new Point(1, 1));
-            Mat element7 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new System.Drawing.Size(9, 9), new Point(1, 1));
+            Mat element9 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new System.Drawing.Size(9, 9), new Point(1, 1));
             CvInvoke.MorphologyEx(gray, gray, MorphOp.Blackhat, element, new Point(1, 1), 20, BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
-            CvInvoke.Dilate(gray_1, gray_1, element7, new Point(1, 1), 1, BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
+            CvInvoke.Dilate(gray_1, gray_1, element9, new Point(1, 1), 1, BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
             CvInvoke.MorphologyEx(gray_1, gray_1, MorphOp.Blackhat, element3, new Point(1, 1), 20, BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
             CvInvoke.Threshold(gray, gray, 0, 255, ThresholdType.Otsu | ThresholdType.ToZero);
             CvInvoke.Erode(gray, gray, element, new Point(1, 1), 1, BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
@@ -81,14 +81,14 @@ namespace GaldeRo.Main.CET
             List<string> itcl = AnswerFeature.Objectives[0].Content.LineFeatures[0].Texts;
             //获取起始坐标  图片宽度  图片高度
             int x = 55;
-            int height = 25;
-            int gap = 50;
-            int width = 30;
+            int y = 25;
+            int rect_width = 50;
+            int rect_height = 30;
             int rect_col_cnt = 4;
             int rect_row_cnt = 5;
             foreach (string line in itcl)
             {
-                List<string> ll = CommonUtils.GetValueAndDrawGrid_Horizontal(clone, filteredContours, x, gap, rect_col_cnt, height, width, rect_row_cnt);
+                List<string> ll = CommonUtils.GetValueAndDrawGrid_Horizontal(clone, filteredContours, x, rect_width, rect_col_cnt, y, rect_height, rect_row_cnt);
                 string[] sas = line.Split('|');
                 for (int i = 0; i < sas.Length; i++)
                 {

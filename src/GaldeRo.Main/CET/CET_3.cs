@@ -48,28 +48,28 @@ namespace GaldeRo.Main.CET
             Mat srcImage_s = CommonUtils.CutImage(srcImage, x, y, width, height);
 
             //创建两个空白区域，分别用于存放提取的水平和垂直的细线 
-            Mat ustring = new Mat();
-            Mat id = new Mat();
-            CvInvoke.CvtColor(srcImage_s, ustring, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
-            CvInvoke.CvtColor(srcImage_s, id, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
+            Mat gray = new Mat();
+            Mat gray_1 = new Mat();
+            CvInvoke.CvtColor(srcImage_s, gray, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
+            CvInvoke.CvtColor(srcImage_s, gray_1, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
 
             #region
             Mat kernel_1 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(3, 3), new Point(1, 1));
             Mat kernel_2 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
             Mat kernel_3 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(9, 9), new Point(1, 1));
-            CvInvoke.MorphologyEx(ustring, ustring, Emgu.CV.CvEnum.MorphOp.Blackhat, kernel_2, new Point(1, 1), 20, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
-            CvInvoke.Dilate(id, id, kernel_3, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
-            CvInvoke.MorphologyEx(id, id, Emgu.CV.CvEnum.MorphOp.Blackhat, kernel_1, new Point(1, 1), 20, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
-            CvInvoke.Threshold(ustring, ustring, 0, 255, Emgu.CV.CvEnum.ThresholdType.ToZero | Emgu.CV.CvEnum.ThresholdType.Otsu);
-            CvInvoke.Erode(ustring, ustring, kernel_2, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
-            CvInvoke.Threshold(id, id, 0, 255, Emgu.CV.CvEnum.ThresholdType.Otsu);
-            CvInvoke.Erode(id, id, kernel_1, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
-            CvInvoke.Dilate(id, id, kernel_2, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
+            CvInvoke.MorphologyEx(gray, gray, Emgu.CV.CvEnum.MorphOp.Blackhat, kernel_2, new Point(1, 1), 20, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
+            CvInvoke.Dilate(gray_1, gray_1, kernel_3, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
+            CvInvoke.MorphologyEx(gray_1, gray_1, Emgu.CV.CvEnum.MorphOp.Blackhat, kernel_1, new Point(1, 1), 20, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
+            CvInvoke.Threshold(gray, gray, 0, 255, Emgu.CV.CvEnum.ThresholdType.ToZero | Emgu.CV.CvEnum.ThresholdType.Otsu);
+            CvInvoke.Erode(gray, gray, kernel_2, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
+            CvInvoke.Threshold(gray_1, gray_1, 0, 255, Emgu.CV.CvEnum.ThresholdType.Otsu);
+            CvInvoke.Erode(gray_1, gray_1, kernel_1, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
+            CvInvoke.Dilate(gray_1, gray_1, kernel_2, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
             double alpha = 0.6;
             double beta = 1 - alpha;
-            CvInvoke.AddWeighted(ustring, alpha, id, beta, 0.0, ustring);
-            CvInvoke.Dilate(ustring, ustring, kernel_2, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
-            VectorOfVectorOfPoint contours = CommonUtils.GetSelectedContours(ustring);
+            CvInvoke.AddWeighted(gray, alpha, gray_1, beta, 0.0, gray);
+            CvInvoke.Dilate(gray, gray, kernel_2, new Point(1, 1), 1, Emgu.CV.CvEnum.BorderType.Default, new Emgu.CV.Structure.MCvScalar(0, 0, 0));
+            VectorOfVectorOfPoint contours = CommonUtils.GetSelectedContours(gray);
             Mat img_color = CommonUtils.DrawContours(srcImage_s, contours);
             #endregion
 
@@ -81,12 +81,12 @@ namespace GaldeRo.Main.CET
                 int tempy = 0;
                 int width_1 = 50;
                 int height_1 = 40;
-                int _x = 15;
+                int columnCount = 15;
                 int step = 5;
 
                 foreach (var t in AnswerFeature_T.Content.LineFeatures[0].Texts)
                 {
-                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, _x, tempy, height_1, step);
+                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, columnCount, tempy, height_1, step);
                     var _data = t.Split('|');
 
                     for (int k = 0; k < _data.Length; k++)
@@ -104,7 +104,7 @@ namespace GaldeRo.Main.CET
 
                 foreach (var t in AnswerFeature_T.Content.LineFeatures[1].Texts)
                 {
-                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, _x, tempy, height_1, step);
+                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, columnCount, tempy, height_1, step);
                     var _data = t.Split('|');
 
                     for (int k = 0; k < _data.Length; k++)
@@ -123,10 +123,10 @@ namespace GaldeRo.Main.CET
 
                 List<string> strList_1 = AnswerFeature_T.Content.LineFeatures[2].Texts;
 
-                int width_2 = 19;
+                int columnCount_2 = 19;
                 foreach (var t in strList_1)
                 {
-                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, width_2, tempy, height_1, step);
+                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, columnCount_2, tempy, height_1, step);
                     var _data = t.Split('|');
 
                     for (int k = 0; k < _data.Length; k++)
@@ -144,7 +144,7 @@ namespace GaldeRo.Main.CET
 
                 foreach (var t in AnswerFeature_T.Content.LineFeatures[3].Texts)
                 {
-                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, width_2, tempy, height_1, step);
+                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, columnCount_2, tempy, height_1, step);
                     var _data = t.Split('|');
 
                     for (int k = 0; k < _data.Length; k++)
@@ -162,10 +162,10 @@ namespace GaldeRo.Main.CET
 
                 List<string> strList_2 = AnswerFeature_T.Content.LineFeatures[4].Texts;
 
-                int width_3 = 4;
+                int columnCount_3 = 4;
                 foreach (var t in strList_2)
                 {
-                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, width_3, tempy, height_1, step);
+                    List<string> vs = CommonUtils.GetValueAndDrawGrid_Horizontal(img_color, contours, tempx, width_1, columnCount_3, tempy, height_1, step);
                     var _data = t.Split('|');
 
                     for (int k = 0; k < _data.Length; k++)

@@ -106,12 +106,12 @@ namespace GaldeRo.Main.TEM
                 first_x += 283;
             }
             //序列号，水平的位置,题数，选择题的侧边跨度间隔,左边的跨度间隔
-            int first_x2 = 114, xwidop2 = 330, first_y2 = 87, xcolumn2 = 4, xcolspace2 = 5;
+            int first_x2 = 114, first_y2 = 330, xcolumn2 = 4, xcolspace2 = 5;
 
             List<string> answerarray2 = ObjectiveList[1].Content.LineFeatures[0].Texts;
             foreach (string answer in answerarray2)
             {
-                List<string> values = CommonUtils.GetValueAndDrawGrid_Horizontal(color_mat, contours, first_x2, xwidop, xcolumn2, xwidop2, ywidop, xcolspace2);
+                List<string> values = CommonUtils.GetValueAndDrawGrid_Horizontal(color_mat, contours, first_x2, xwidop, xcolumn2, first_y2, ywidop, xcolspace2);
                 string[] indexs = answer.Split('|');
                 for (int i = 0; i < indexs.Length; i++)
                 {
@@ -122,12 +122,12 @@ namespace GaldeRo.Main.TEM
             }
 
             //序列号，水平的位置,题数，选择题的侧边跨度间隔,左边的跨度间隔
-            int first_x3 = 92, xwidop3 = 574, first_y3 = 87, xcolumn3 = 15;
+            int first_x3 = 92, first_y3 = 574, xcolumn3 = 15;
 
             List<string> answerarray3 = ObjectiveList[2].Content.LineFeatures[0].Texts;
             foreach (string answer in answerarray3)
             {
-                List<string> values = CommonUtils.GetValueAndDrawGrid_Horizontal(color_mat, contours, first_x3, xwidop, xcolumn3, xwidop3, ywidop, xcolspace2);
+                List<string> values = CommonUtils.GetValueAndDrawGrid_Horizontal(color_mat, contours, first_x3, xwidop, xcolumn3, first_y3, ywidop, xcolspace2);
                 string[] indexs = answer.Split('|');
                 for (int i = 0; i < indexs.Length; i++)
                 {
@@ -136,12 +136,12 @@ namespace GaldeRo.Main.TEM
                 }
                 first_x3 += 643;
             }
-            int first_x4 = 560, xwidop4 = 817, first_y4 = 87, xcolumn4 = 4, xcolspace4 = 5;
+            int first_x4 = 560, first_y4 = 817, xcolumn4 = 4, xcolspace4 = 5;
 
             List<string> answerarray4 = ObjectiveList[3].Content.LineFeatures[0].Texts;
             foreach (string answer in answerarray4)
             {
-                List<string> values = CommonUtils.GetValueAndDrawGrid_Horizontal(color_mat, contours, first_x4, xwidop, xcolumn4, xwidop4, ywidop, xcolspace4);
+                List<string> values = CommonUtils.GetValueAndDrawGrid_Horizontal(color_mat, contours, first_x4, xwidop, xcolumn4, first_y4, ywidop, xcolspace4);
                 string[] indexs = answer.Split('|');
                 for (int i = 0; i < indexs.Length; i++)
                 {
@@ -189,7 +189,7 @@ namespace GaldeRo.Main.TEM
             Subjective subjective = answerFeature.Subjectives[2];
             for (int i = 1; i < 6; i++)
             {
-                string xhqusstr = subjective.Content.LineFeatures[0].Details[i - 1].Text;
+                string questionIndex = subjective.Content.LineFeatures[0].Details[i - 1].Text;
                 if (DRAW_RECT == "Y")
                 {
                     srcImage = CommonUtils.DrawRectangle(srcImage, x1, y1, xr1, yr1);
@@ -198,7 +198,7 @@ namespace GaldeRo.Main.TEM
                 }
                 Mat roiImage = CommonUtils.CutImage(srcImage, x1, y1, xr1, yr1);
 
-                ImageUpload.ImageSave(roiImage, SourceImagePath, xhqusstr, PaperCode, "3", XH, -2m, 2);//保存图片，与保存PaperCode的值相同
+                ImageUpload.ImageSave(roiImage, SourceImagePath, questionIndex, PaperCode, "3", XH, -2m, 2);//保存图片，与保存PaperCode的值相同
                 y1 = i * 55;
             }
 

@@ -33,7 +33,7 @@ namespace GaldeRo.Main.TEM
 
             #region 主观题识别
 
-            List<SubjectiveDetails> SubjectiveDetaisl = AnswerFeature.Subjectives.Where(o => o.PageIndex == 5).First().Content.LineFeatures[0].Details.ToList();
+            List<SubjectiveDetails> details = AnswerFeature.Subjectives.Where(o => o.PageIndex == 5).First().Content.LineFeatures[0].Details.ToList();
 
             //soi题裁剪的起始位置x,y和右下角位置xr,yr
             int x = 0, y = 0, xr = srcImage.Width, yr = srcImage.Height;
@@ -47,7 +47,7 @@ namespace GaldeRo.Main.TEM
             ////图像截取
             Mat roiImage = CommonUtils.CutImage(srcImage, x, y, xr, yr);
 
-            ImageUpload.ImageSave(roiImage, SourceImagePath, SubjectiveDetaisl[0].Text, PaperCode, "5", XH, -2m, 2);//保存图片，与保存PaperCode的值相同
+            ImageUpload.ImageSave(roiImage, SourceImagePath, details[0].Text, PaperCode, "5", XH, -2m, 2);//保存图片，与保存PaperCode的值相同
 
             #endregion
             return sal;

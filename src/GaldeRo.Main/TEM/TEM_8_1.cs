@@ -50,7 +50,7 @@ namespace GaldeRo.Main.TEM
             Subjective subjective = AnswerFeature.Subjectives[0];
             for (int i = 1; i < 16; i++)
             {
-                string xhqusstr = subjective.Content.LineFeatures[0].Details[i - 1].Text;
+                string questionIndex = subjective.Content.LineFeatures[0].Details[i - 1].Text;
                 if (DRAW_RECT == "Y")
                 {
                     processedImage = CommonUtils.DrawRectangle(srcImage, x1, y1, xr1, yr1);
@@ -59,7 +59,7 @@ namespace GaldeRo.Main.TEM
                 }
                 Mat roiImage = CommonUtils.CutImage(srcImage, x1, y1, xr1, yr1);
 
-                ImageUpload.ImageSave(roiImage, SourceImagePath, xhqusstr, PaperCode, "1", XH, -2m, 2);//保存图片，与保存PaperCode的值相同
+                ImageUpload.ImageSave(roiImage, SourceImagePath, questionIndex, PaperCode, "1", XH, -2m, 2);//保存图片，与保存PaperCode的值相同
                 y1 = 30 + i * 70;
             }
 

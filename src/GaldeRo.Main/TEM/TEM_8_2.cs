@@ -112,10 +112,10 @@ namespace GaldeRo.Main.TEM
 
             List<string> answerarray2 = ObjectiveList[1].Content.LineFeatures[0].Texts;
             //序列号，水平的位置,题数，选择题的侧边跨度间隔,左边的跨度间隔
-            int first_x2 = 380, xwidop2 = 380;
+            int first_x2 = 380, first_y2 = 380;
             foreach (string answer in answerarray2)
             {
-                List<string> values = CommonUtils.GetValueAndDrawGrid_Horizontal(color_mat, contours, first_x2, xwidop, xcolumn, xwidop2, ywidop, xcolspace);
+                List<string> values = CommonUtils.GetValueAndDrawGrid_Horizontal(color_mat, contours, first_x2, xwidop, xcolumn, first_y2, ywidop, xcolspace);
                 string[] indexs = answer.Split('|');
                 for (int i = 0; i < indexs.Length; i++)
                 {
@@ -164,7 +164,7 @@ namespace GaldeRo.Main.TEM
             Subjective subjective = AnswerFeature.Subjectives[1];
             for (int i = 1; i < 9; i++)
             {
-                string xhqusstr = subjective.Content.LineFeatures[0].Details[i - 1].Text;
+                string questionIndex = subjective.Content.LineFeatures[0].Details[i - 1].Text;
                 if (DRAW_RECT == "Y")
                 {
                     srcImage=CommonUtils.DrawRectangle(srcImage, x1, y1, xr1, yr1);
@@ -173,7 +173,7 @@ namespace GaldeRo.Main.TEM
                 }
                 Mat roiImage = CommonUtils.CutImage(srcImage, x1, y1, xr1, yr1);
 
-                ImageUpload.ImageSave(roiImage, SourceImagePath, xhqusstr, PaperCode, "2", XH, -2m, 2);//保存图片，与保存PaperCode的值相同
+                ImageUpload.ImageSave(roiImage, SourceImagePath, questionIndex, PaperCode, "2", XH, -2m, 2);//保存图片，与保存PaperCode的值相同
                 y1 = i * 47;
             }
 

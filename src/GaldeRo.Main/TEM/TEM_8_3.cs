@@ -37,7 +37,7 @@ namespace GaldeRo.Main.TEM
             //图像预处理
             Mat processedImage = new Mat();
 
-            List<SubjectiveDetails> SubjectiveDetaisl = AnswerFeature.Subjectives.Where(o => o.PageIndex == 3).First().Content.LineFeatures[0].Details.ToList();
+            List<SubjectiveDetails> details = AnswerFeature.Subjectives.Where(o => o.PageIndex == 3).First().Content.LineFeatures[0].Details.ToList();
 
             if (srcImage.NumberOfChannels != 1)
             {
@@ -99,7 +99,7 @@ namespace GaldeRo.Main.TEM
                     CvInvoke.WaitKey(0);
                 }
 
-                ImageUpload.ImageSave(CommonUtils.CutImage(srcImage, x, y, xr, yr), SourceImagePath, SubjectiveDetaisl[i].Text, PaperCode, "3", XH, -2m, 2);
+                ImageUpload.ImageSave(CommonUtils.CutImage(srcImage, x, y, xr, yr), SourceImagePath, details[i].Text, PaperCode, "3", XH, -2m, 2);
             }
 
             #endregion

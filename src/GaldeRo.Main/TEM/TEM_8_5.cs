@@ -38,8 +38,8 @@ namespace GaldeRo.Main.TEM
             catch (Exception)
             {
             }
-            var ALL1 = AnswerFeature.Subjectives.First(o => o.PageIndex == 5).Content.LineFeatures[0];
-            var ETList = ALL1.Details.ToList();
+            var lineFeature = AnswerFeature.Subjectives.First(o => o.PageIndex == 5).Content.LineFeatures[0];
+            var details = lineFeature.Details.ToList();
             int X0 = 0;//截取的起始点
             int Y0 = 0; //截取的起始点
             int X1 = srcImage.Width;
@@ -50,9 +50,9 @@ namespace GaldeRo.Main.TEM
                 CvInvoke.Imshow("srcImage", srcImage);
                 CvInvoke.WaitKey(0);
             }
-            Mat QZ1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+            Mat roiImage = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
             #region A1
-            ImageUpload.ImageSave(QZ1, SourceImagePath, ETList[0].Text, PaperCode, "5", XH, -2m, 2);
+            ImageUpload.ImageSave(roiImage, SourceImagePath, details[0].Text, PaperCode, "5", XH, -2m, 2);
             #endregion
 
             return sal;
