@@ -66,7 +66,6 @@ namespace GaldeRo.Main
 
             outResultData = new ResultData();
             List<StuAnswer> stuAnswers = new List<StuAnswer>();
-            int zk = srcImage.Width;
 
             string PageIndex = "";
 
@@ -153,7 +152,7 @@ namespace GaldeRo.Main
                 SetID = SETID,
                 Layer = LAYER,
                 SchoolID = SCHOOLID,
-                IsOffLineEval = AppraiseFlag == 1 ? true : false,
+                IsOffLineEval = AppraiseFlag == 1,
                 StuID = XH,
                 PaperIndex = PageIndex,
                 Version = "V2.0",

@@ -32,9 +32,6 @@ namespace GaldeRo.Main
       {
       }
 
-      int Width = Answer.Width;
-      int Height = Answer.Height;
-
       if (model.IsVertical)
       {
         #region 垂直做题
@@ -111,7 +108,6 @@ namespace GaldeRo.Main
       Mat element = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(3, 3), new Point(1, 1));
 
       Mat element5x5 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
-      Mat element9x9 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(9, 9), new Point(1, 1));
       //对灰度图像进行黑帽运算去除表格线
       CvInvoke.MorphologyEx(AnswerCopy, AnswerCopy, MorphOp.Blackhat, element5x5, new Point(1, 1), 20, BorderType.Default,
           new MCvScalar(0, 0, 0));

@@ -28,7 +28,6 @@ namespace GaldeRo.Main
             {
 
             }
-            int yk = srcImage.Width;
             int cellCount = 20;
 
             Mat threshold_output = new Mat();

@@ -28,8 +28,6 @@ namespace GaldeRo.Main
             {
 
             }
-            int xkWidth = srcImage.Width;
-            int zkHeight = srcImage.Height;
             int startx = InitJsonConfig.model.StudentIDConfig.StartX;
             int starty = InitJsonConfig.model.StudentIDConfig.StartY;
             int barx = InitJsonConfig.model.StudentIDConfig.BarX;
@@ -43,7 +41,6 @@ namespace GaldeRo.Main
             Emgu.CV.CvInvoke.CvtColor(srcImage, threshold_output1, ColorConversion.Rgb2Gray);
             Mat kernel3x3 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(3, 3), new Point(1, 1));
             Mat kernel5x5 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
-            CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(9, 9), new Point(1, 1));
             CvInvoke.MorphologyEx(threshold_output, threshold_output, MorphOp.Blackhat, kernel5x5, new Point(1, 1), 20, BorderType.Reflect101, new MCvScalar(0, 0, 0));
 
             CvInvoke.Dilate(threshold_output1, threshold_output1, kernel3x3, new Point(1, 1), 1, BorderType.Reflect101, new MCvScalar(0, 0, 0));
@@ -69,13 +66,7 @@ namespace GaldeRo.Main
             Emgu.CV.Util.VectorOfVectorOfPoint contours = CommonUtils.GetSelectedContours(threshold_output);
             Mat color_mat = CommonUtils.DrawContours(srcImage, contours);
 
-            int startx1 = InitJsonConfig.model.StudentIDConfig.StartX;
-            int starty1 = InitJsonConfig.model.StudentIDConfig.StartY;
-            int barx1 = InitJsonConfig.model.StudentIDConfig.BarX;
-            int bary1 = InitJsonConfig.model.StudentIDConfig.BarY;
-            int columnCount1 = 10;
-
-            List<string> lst_str = CommonUtils.GetValueAndDrawGrid_Vertical(color_mat, contours, startx1, bary1, columnCount1, starty1, barx1, 10);
+            List<string> lst_str = CommonUtils.GetValueAndDrawGrid_Vertical(color_mat, contours, startx, bary, columnCount, starty, barx, 10);
 
             StringBuilder sb = new StringBuilder();
             foreach (var item in lst_str)

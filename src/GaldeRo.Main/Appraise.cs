@@ -35,16 +35,13 @@ namespace GaldeRo.Main
       }
       try
       {
-        int Width = srcImage.Width;
-
         int startX = 63;
         int oneLength = 5;
         int height = 43;
         int width = 33;
         int cardWidth = 18;
         /**读图片，颜色空间的变换**/
-        Mat img = new Mat();
-        img = srcImage;
+        Mat img = srcImage;
         Mat hsv = new Mat();
         Mat mat_mask_red = new Mat();
         var lowerb = new ScalarArray(new MCvScalar(h_min_red, s_min_red, v_min_red));
@@ -109,8 +106,7 @@ namespace GaldeRo.Main
       }
       try
       {
-        Mat img = new Mat();
-        img = srcImage;
+        Mat img = srcImage;
         Mat hsv = new Mat();
         Mat mat_mask_red = new Mat();
         var lowerb = new ScalarArray(new MCvScalar(h_min_red, s_min_red, v_min_red));

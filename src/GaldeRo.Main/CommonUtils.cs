@@ -319,7 +319,6 @@ namespace GaldeRo.Main
         public static Point[] GetFourCornerPoint(Mat mat)
         {
             VectorOfVectorOfPoint contours = new VectorOfVectorOfPoint();
-            VectorOfVectorOfPoint contours1 = new VectorOfVectorOfPoint();
             CvInvoke.FindContours(mat, contours, null, RetrType.List, ChainApproxMethod.ChainApproxSimple);
 
             List<PointVo> points = new List<PointVo>();
@@ -327,12 +326,8 @@ namespace GaldeRo.Main
             for (int i = 0; i < contours.Size; i++)
             {
                 Rectangle rect = CvInvoke.BoundingRectangle(contours[i]);
-                CvInvoke.CountNonZero(new Mat(mat, rect));
                 double area = CvInvoke.ContourArea(contours[i], false);
-                double arc = CvInvoke.ArcLength(contours[i], false);
-                double rate = double.Parse(rect.Width.ToString()) / double.Parse(rect.Height.ToString());
-                VectorOfPoint selected_pts = new VectorOfPoint();
-                CvInvoke.ApproxPolyDP(contours[i], selected_pts, arc * 0.05, true);// 拟合函数,凸包化矩形
+                double rate = (double)rect.Width / rect.Height;
                 if (area > 400 && rate >= 0.5 && rate <= 1.5
                     && rect.Width <= 80 && rect.Height <= 80//参照圆
                 )
@@ -551,12 +546,8 @@ namespace GaldeRo.Main
             for (int i = 0; i < contours.Size; i++)
             {
                 Rectangle rect = CvInvoke.BoundingRectangle(contours[i]);
-                CvInvoke.CountNonZero(new Mat(mat, rect));
                 double area = CvInvoke.ContourArea(contours[i], false);
-                double arc = CvInvoke.ArcLength(contours[i], false);
-                double rate = double.Parse(rect.Width.ToString()) / double.Parse(rect.Height.ToString());
-                VectorOfPoint selected_pts = new VectorOfPoint();
-                CvInvoke.ApproxPolyDP(contours[i], selected_pts, arc * 0.05, true);// 拟合函数,凸包化矩形
+                double rate = (double)rect.Width / rect.Height;
                 if (area > InitJsonConfig.model.FourCornerConfig.AreaMin &&
                     rate >= InitJsonConfig.model.FourCornerConfig.RatioMin &&
                     rate <= InitJsonConfig.model.FourCornerConfig.RatioMax
@@ -585,12 +576,8 @@ namespace GaldeRo.Main
             for (int i = 0; i < contours.Size; i++)
             {
                 Rectangle rect = CvInvoke.BoundingRectangle(contours[i]);
-                CvInvoke.CountNonZero(new Mat(mat, rect));
                 double area = CvInvoke.ContourArea(contours[i], false);
-                double arc = CvInvoke.ArcLength(contours[i], false);
-                double rate = double.Parse(rect.Width.ToString()) / double.Parse(rect.Height.ToString());
-                VectorOfPoint selected_pts = new VectorOfPoint();
-                CvInvoke.ApproxPolyDP(contours[i], selected_pts, arc * 0.05, true);// 拟合函数,凸包化矩形
+                double rate = (double)rect.Width / rect.Height;
                 if (area > 400 && rate < 1.5 && rate > 0.5
                     && rect.Width <= 100 && rect.Height <= 100//参照圆
                 )
@@ -611,12 +598,8 @@ namespace GaldeRo.Main
             for (int i = 0; i < contours.Size; i++)
             {
                 Rectangle rect = CvInvoke.BoundingRectangle(contours[i]);
-                CvInvoke.CountNonZero(new Mat(mat, rect));
                 double area = CvInvoke.ContourArea(contours[i], false);
-                double arc = CvInvoke.ArcLength(contours[i], false);
-                double rate = double.Parse(rect.Width.ToString()) / double.Parse(rect.Height.ToString());
-                VectorOfPoint selected_pts = new VectorOfPoint();
-                CvInvoke.ApproxPolyDP(contours[i], selected_pts, arc * 0.05, true);// 拟合函数,凸包化矩形
+                double rate = (double)rect.Width / rect.Height;
                 if (area > 100//参照圆
                 )
                 {
@@ -635,12 +618,8 @@ namespace GaldeRo.Main
             for (int i = 0; i < contours.Size; i++)
             {
                 Rectangle rect = CvInvoke.BoundingRectangle(contours[i]);
-                CvInvoke.CountNonZero(new Mat(mat, rect));
                 double area = CvInvoke.ContourArea(contours[i], false);
-                double arc = CvInvoke.ArcLength(contours[i], false);
-                double rate = double.Parse(rect.Width.ToString()) / double.Parse(rect.Height.ToString());
-                VectorOfPoint selected_pts = new VectorOfPoint();
-                CvInvoke.ApproxPolyDP(contours[i], selected_pts, arc * 0.05, true);// 拟合函数,凸包化矩形
+                double rate = (double)rect.Width / rect.Height;
                 bool judge = area > InitJsonConfig.model.SelectedItemConfig.AreaMin && area < InitJsonConfig.model.SelectedItemConfig.AreaMax
                     && rate < InitJsonConfig.model.SelectedItemConfig.RatioMax && rate > InitJsonConfig.model.SelectedItemConfig.RatioMin
                     && rect.Width < InitJsonConfig.model.SelectedItemConfig.RectWidthMax && rect.Height < InitJsonConfig.model.SelectedItemConfig.RectHeightMax;
@@ -721,7 +700,6 @@ namespace GaldeRo.Main
             List<int> TargetValue = new List<int>();
             int x_end = x_begin + x_width * x_num;
             int y_end = y_begin + y_height;
-            VectorOfVectorOfPoint selected_contours = new VectorOfVectorOfPoint();
             Point[] gravitys = GetGravityOfContours(contours);
             for (int i = 0; i < contours.Size; i++)
             {
@@ -1016,13 +994,12 @@ namespace GaldeRo.Main
             }
             return ret;
         }
-        public static List<string> GetStringOfIntArray(int[] arr, string ss = "ABCD")
+        public static List<string> GetStringOfIntArray(int[] arr, string letters = "ABCD")
         {
 
             List<string> ret = new List<string>();
 
-            string result = ss;
-            char[] c = result.ToCharArray();
+            char[] c = letters.ToCharArray();
             foreach (var item in arr)
             {
                 if (item == -1)

@@ -58,10 +58,10 @@ namespace GaldeRo.Main
 
       //左边坐标并修正
       Point point1 = pointsBySort[0];
-      int x1 = point1.X - 20 + 1 + 1080;
+      int x1 = point1.X - 20 + 1 + X1;
       //右边坐标并修正
       Point point2 = pointsBySort[1];
-      int x2 = point2.X - 20 + 1 + 1080;
+      int x2 = point2.X - 20 + 1 + X1;
 
       //a、裁剪出左半部分，返回Mat
       int x11 = 0, y11 = 0, Width1 = x1, Height1 = srcImage.Height;

@@ -124,14 +124,6 @@ namespace GaldeRo.Main
                         }
                         string PaperType = "";
 
-                        try
-                        {
-                            ConfigHelper.ValueItem("DRAW_RECT");
-                        }
-                        catch (Exception)
-                        {
-                        }
-
                         //对图像进行旋转
                         string RotateFlag = "N";
 
@@ -147,7 +139,7 @@ namespace GaldeRo.Main
                             SourceImageRotate.Rotate(Source, OriginSource, NewImageSource, out Source, out OriginSource, out NewImageSource);
                         }
 
-                        if ((decimal)(Source.Width / Source.Height) >= 1)
+                        if (Source.Width / Source.Height >= 1)
                         {
                             PaperType = "A3";
                             CvInvoke.Resize(Source, Source, new Size(2400, 1700), 0, 0, Inter.Cubic);
@@ -199,10 +191,7 @@ namespace GaldeRo.Main
                         {
                             CvInvoke.Resize(Source, Source, new Size(2400, 1700), 0, 0, Inter.Cubic);
 
-                            Mat LeftPage = new Mat();
-                            Mat RightPage = new Mat();
-
-                            CutA3.Cut(Source, out LeftPage, out RightPage);
+                            CutA3.Cut(Source, out Mat LeftPage, out Mat RightPage);
 
                             BaseInfoModel baseInfo1 = BaseInfo.Process(LeftPage, PaperType);
 
@@ -346,9 +335,6 @@ namespace GaldeRo.Main
             {
                 xh = CheckXH.Check(WaitPush);
             }
-
-            string s = "";
-            s = Newtonsoft.Json.JsonConvert.SerializeObject(xh);
             return xh;
         }
 
@@ -385,9 +371,8 @@ namespace GaldeRo.Main
                 foreach (var x in WaitPush)
                 {
                     double PercentEach = (double)60 / WaitPush.Count;
-                    string path = "";
+                    string path = Hanvon_OCR.StitchImage_Hanvon(x.StuAnswer, x.StuID);
 
-                    path = Hanvon_OCR.StitchImage_Hanvon(x.StuAnswer, x.StuID);
 
                     try
                     {

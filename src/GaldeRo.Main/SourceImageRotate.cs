@@ -23,9 +23,6 @@ namespace GaldeRo.Main
                 DrawRectNeed = ConfigHelper.ValueItem("DRAW_RECT");
             }
             catch { }
-            srcImage1 = new Mat();
-            ProcessedImage1 = new Mat();
-            Warp_Mat1 = new Mat();
             for (int i = 0, j = 0; (i < 4 && j < 1); i++)
             {
                 int _X = 0;
@@ -50,7 +47,6 @@ namespace GaldeRo.Main
                 CvInvoke.Threshold(img0, img0, 0, 255, Emgu.CV.CvEnum.ThresholdType.Otsu);
                 Point[] contours0Gravitys = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours_Marks(img0));
                 Point[] YOrderList = contours0Gravitys.OrderBy(o => o.Y).ToArray();//平面Y轴从上往下找 排序
-                Point[] XOrderList = contours0Gravitys.OrderBy(o => o.X).ToArray();//平面X轴从左到右找 排序
                 int _X1 = YOrderList[0].X + 50;
                 int _Y1 = YOrderList[0].Y - 5;
                 int _Width1 = 150;

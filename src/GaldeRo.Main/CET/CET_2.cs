@@ -41,7 +41,7 @@ namespace GaldeRo.Main.CET
                 CvInvoke.Imshow("srcImage", srcImage);
                 CvInvoke.WaitKey();
             }
-            GaldeRo.Utils.ImageUpload.ImageSave(CommonUtils.CutImage(srcImage, x, y, width, height), SourceImagePath, sd[0].Text, PaperCode, "2", XH, new decimal(-2), int.Parse("2"));
+            GaldeRo.Utils.ImageUpload.ImageSave(CommonUtils.CutImage(srcImage, x, y, width, height), SourceImagePath, sd[0].Text, PaperCode, "2", XH, -2, 2);
         }
 
         /// <summary>

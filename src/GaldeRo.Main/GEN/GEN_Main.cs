@@ -15,7 +15,6 @@ namespace GaldeRo.Main.GEN
     {
         public static List<StuAnswer> Process(Mat srcImage, AnswerFeature AnswerFeature, string SourceImagePath, string PageIndex, string XH, string PaperType, bool EveryPageHaveHeader, List<StuAnswer> sal, List<AssociateDetail> AssociateDetailList, string DrawRect, string PAPERID, string VersionCode, int y1)
         {
-            AnswerFeature af = new AnswerFeature();
             int pageindex = int.Parse(PageIndex);
 
             if (PageIndex == "1")
@@ -30,7 +29,7 @@ namespace GaldeRo.Main.GEN
                     Objective objective = AnswerFeature.Objectives.First(a => a.PageIndex == int.Parse(PageIndex));
                     if (objective.Height < 1)
                     {
-                        objective.Height = objective.Height + (decimal)0.002;
+                        objective.Height = objective.Height + 0.002m;
                     }
                     int height = (int)(length * objective.Height);
 
@@ -115,7 +114,6 @@ namespace GaldeRo.Main.GEN
                     Subjective subjective = AnswerFeature.Subjectives.First(a => a.PageIndex == int.Parse(PageIndex));
                     if (subjective.PageIndex.ToString() == PageIndex)
                     {
-                        int ha = srcImage.Width; 
                         int x = InitJsonConfig.model.AnswerAreaConfig_A4.Answer_X;
                         int y = InitJsonConfig.model.AnswerAreaConfig_A4.Answer_Y;
                         int width = InitJsonConfig.model.AnswerAreaConfig_A4.Answer_XLength;

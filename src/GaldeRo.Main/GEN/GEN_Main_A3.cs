@@ -28,13 +28,11 @@ namespace GaldeRo.Main.GEN
             string VersionCode,
             int y1)
         {
-            AnswerFeature af = new AnswerFeature();
             int pageindex = int.Parse(PageIndex);
 
 
             //处理左侧数据
-            int isodd = int.Parse(PageIndex);
-            if ((isodd & 1) == 1)
+            if ((pageindex & 1) == 1)
             {
                 int x = InitJsonConfig.model.LeftAnswerAreaConfig_A3.Answer_X;
                 int y =  y1 - 29 - ((pageindex - 1) * 42);
@@ -115,7 +113,7 @@ namespace GaldeRo.Main.GEN
 
 
             //处理右侧数据
-            if ((isodd & 1) != 1)
+            if ((pageindex & 1) != 1)
             {
                 int x = InitJsonConfig.model.RightAnswerAreaConfig_A3.Answer_X;
                 int y = InitJsonConfig.model.RightAnswerAreaConfig_A3.Answer_Y;
@@ -127,7 +125,6 @@ namespace GaldeRo.Main.GEN
                     Subjective subjective = AnswerFeature.Subjectives.First(a => a.PageIndex == int.Parse(PageIndex));
                     if (subjective.PageIndex.ToString() == PageIndex)
                     {
-                        int ha = srcImage.Width;
                         if (DrawRect == "Y")
                         {
                             srcImage = CommonUtils.DrawRectangle(srcImage, x, y, width, length + 10);
