@@ -42,15 +42,15 @@ namespace GaldeRo.Main.TEM
             var details = lineFeature.Details.ToList();
             int X0 = 0;//截取的起始点
             int Y0 = 0; //截取的起始点
-            int X1 = srcImage.Width;
-            int Y1 = srcImage.Height;
+            int Width = srcImage.Width;
+            int Height = srcImage.Height;
             if (DrawRect == "Y")
             {
-                srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Imshow("srcImage", srcImage);
                 CvInvoke.WaitKey(0);
             }
-            Mat roiImage = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+            Mat roiImage = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
             #region A1
             ImageUpload.ImageSave(roiImage, SourceImagePath, details[0].Text, PaperCode, "6", XH, -2m, 2);
             #endregion

@@ -30,16 +30,16 @@ namespace GaldeRo.Main.TEM
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 470; //截取的起始点
-                int X1 = 1112;
-                int Y1 = 1170;
+                int Width = 1112;
+                int Height = 1170;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                  sal = TEM_4_1.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
@@ -47,16 +47,16 @@ namespace GaldeRo.Main.TEM
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 515; //截取的起始点
-                int X1 = 1110;
-                int Y1 = 790;
+                int Width = 1110;
+                int Height = 790;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 750), 0, 0, Inter.Cubic);
 sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
@@ -64,30 +64,30 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
             {
                 int X0 = 60;//截取的起始点
                 int Y0 = 333; //截取的起始点
-                int X1 = 1112;
-                int Y1 = 888;
+                int Width = 1112;
+                int Height = 888;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(1368, 1097), 0, 0, Inter.Cubic);
                sal = TEM_4_3.DistinguishObjective(SC1, PAPERID, XH, sal, AnswerFeature);
                 X0 = 61;//截取的起始点
                 Y0 = 1225; //截取的起始点
-                X1 = 1112;
-                Y1 = 330;
+                Width = 1112;
+                Height = 330;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC2 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC2 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC2, SC2, new Size(876, 300), 0, 0, Inter.Cubic);
                 sal = TEM_4_3.DistinguishSubjective(SC2, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
@@ -95,16 +95,16 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 458; //截取的起始点
-                int X1 = 1110;
-                int Y1 = 1170;
+                int Width = 1110;
+                int Height = 1170;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                  sal = TEM_4_4.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
@@ -112,16 +112,16 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 470; //截取的起始点
-                int X1 = 1112;
-                int Y1 = 1170;
+                int Width = 1112;
+                int Height = 1170;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                 sal = TEM_4_5.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
@@ -145,16 +145,16 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 530; //截取的起始点
-                int X1 = 1112;
-                int Y1 = 1170;
+                int Width = 1112;
+                int Height = 1170;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
 
                 sal = TEM_8_1.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
@@ -163,30 +163,30 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 332; //截取的起始点
-                int X1 = 1110;
-                int Y1 = 410;
+                int Width = 1110;
+                int Height = 410;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(1368, 752), 0, 0, Inter.Cubic);
                  sal = TEM_8_2.DistinguishObjective(SC1, PAPERID, XH, sal, AnswerFeature);
                 X0 = 62;//截取的起始点
                 Y0 = 845; //截取的起始点
-                X1 = 1110;
-                Y1 = 500;
+                Width = 1110;
+                Height = 500;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC2 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC2 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC2, SC2, new Size(876, 385), 0, 0, Inter.Cubic);
                 sal = TEM_8_2.DistinguishSubjective(SC2, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
@@ -194,16 +194,16 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 470; //截取的起始点
-                int X1 = 1112;
-                int Y1 = 1220;
+                int Width = 1112;
+                int Height = 1220;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(1368, 1568), 0, 0, Inter.Cubic);
                 sal = TEM_8_3.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
@@ -211,16 +211,16 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 515; //截取的起始点
-                int X1 = 1110;
-                int Y1 = 1170;
+                int Width = 1110;
+                int Height = 1170;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                 sal = TEM_8_4.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
@@ -228,16 +228,16 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 470; //截取的起始点
-                int X1 = 1112;
-                int Y1 = 1185;
+                int Width = 1112;
+                int Height = 1185;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                 sal = TEM_8_5.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
@@ -245,16 +245,16 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
             {
                 int X0 = 62;//截取的起始点
                 int Y0 = 395; //截取的起始点
-                int X1 = 1110;
-                int Y1 = 1300;
+                int Width = 1110;
+                int Height = 1300;
                 if (DrawRect == "Y")
                 {
-                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, X1, Y1);
+                    srcImage = CommonUtils.DrawRectangle(srcImage, X0, Y0, Width, Height);
                     CvInvoke.Imshow("srcImage", srcImage);
                     CvInvoke.WaitKey(0);
                 }
 
-                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, X1, Y1);
+                Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                 sal = TEM_8_6.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
             }
