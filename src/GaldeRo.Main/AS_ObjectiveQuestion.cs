@@ -100,9 +100,9 @@ namespace GaldeRo.Main
 
       #region 去除表格线保留填涂
 
-      Mat hsv = new Mat(); //
+      Mat gray = new Mat(); //
       Mat AnswerCopy = new Mat(); //
-      CvInvoke.CvtColor(Answer, hsv, ColorConversion.Rgb2Gray);
+      CvInvoke.CvtColor(Answer, gray, ColorConversion.Rgb2Gray);
       CvInvoke.CvtColor(Answer, AnswerCopy, ColorConversion.Rgb2Gray);
 
       Mat element = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(3, 3), new Point(1, 1));
@@ -113,7 +113,7 @@ namespace GaldeRo.Main
           new MCvScalar(0, 0, 0));
 
       //对另一份灰度图像进行黑帽运算
-      CvInvoke.MorphologyEx(hsv, hsv, MorphOp.Blackhat, element, new Point(1, 1), 50, BorderType.Default, new MCvScalar(0, 0, 0));
+      CvInvoke.MorphologyEx(gray, gray, MorphOp.Blackhat, element, new Point(1, 1), 50, BorderType.Default, new MCvScalar(0, 0, 0));
 
       //自适应阈值
       CvInvoke.Threshold(AnswerCopy, AnswerCopy, 0, 255, ThresholdType.Otsu | ThresholdType.ToZero);

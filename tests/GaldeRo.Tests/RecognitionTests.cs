@@ -14,7 +14,7 @@ using EmguMat = Emgu.CV.Mat;
 namespace GaldeRo.Tests
 {
     /// <summary>
-    /// The recognition rules that the sheet jobs rest on, on images drawn at the layout file's positions.
+    /// The recognition rules that reading a sheet rests on, on images drawn at the layout file's positions.
     /// </summary>
     public class RecognitionTests
     {
