@@ -44,10 +44,10 @@ namespace GaldeRo.Main
             int toYA2 = Utils.InitJsonConfig.model.SubjectiveQuestion.AppraiseLineUp;
             bool isA = false;
             int imageToX = (int)(Answer.Width * 0.013);//主观题从左向右起始x坐标
-            int imageToX2 = (int)(Answer.Width * 0.01);//主观题起始y坐标
+            int imageToY = (int)(Answer.Width * 0.01);//主观题起始y坐标
             toX = (int)(Answer.Width * 0.97);
             toY = imageToX;
-            wentLines = imageToX2;
+            wentLines = imageToY;
             toH = Utils.InitJsonConfig.model.SubjectiveQuestion.LineHeight;
             toH2 = Utils.InitJsonConfig.model.SubjectiveQuestion.TitleHeight;
             if (VersionCode == "B" || VersionCode == "C")
