@@ -82,7 +82,7 @@ namespace GaldeRo.Main
                 {
                     qrX = InitJsonConfig.model.QRCodeAreaConfig.QRCode_X_A3;
                     qrY = InitJsonConfig.model.QRCodeAreaConfig.QRCode_Y_A3;
-                    qrWidth = InitJsonConfig.model.QRCodeAreaConfig.QRCode_YLength;
+                    qrWidth = InitJsonConfig.model.QRCodeAreaConfig.QRCode_XLength;
                     qrHeight = InitJsonConfig.model.QRCodeAreaConfig.QRCode_YLength;
                     if (DRAW_RECT == "Y")
                     {
@@ -140,6 +140,7 @@ namespace GaldeRo.Main
                     LogHelper.SaveImg(imgKey, QRCode);
                     throw new Exception("二维码异常");
                 }
+                QRCode.Dispose();
                 try
 
                 {
@@ -166,12 +167,14 @@ namespace GaldeRo.Main
                     Mat strip = CommonUtils.CutImage(srcImage, stripX, stripY, stripWidth, stripHeight);
                     if (strip.NumberOfChannels != 1)
                     {
-                        Emgu.CV.CvInvoke.CvtColor(strip, strip, ColorConversion.Rgb2Gray);
+                        Emgu.CV.CvInvoke.CvtColor(strip, strip, ColorConversion.Bgr2Gray);
                     }
                     Mat kernel1 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
                     CvInvoke.MorphologyEx(strip, strip, MorphOp.Blackhat, kernel1, new Point(1, 1), 20, BorderType.Reflect101, new MCvScalar(0, 0, 0));
                     CvInvoke.Threshold(strip, strip, 0, 255, ThresholdType.Otsu);
                     Point p = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours(strip)).OrderBy(o => o.Y).ToArray()[1];
+                    strip.Dispose();
+                    kernel1.Dispose();
                     int y = p.Y;
                     returnModel.y1 = y;
                     int stuIDAreaConfig_A4_x = InitJsonConfig.model.StuIDAreaConfig_A4.Stu_X;
@@ -233,6 +236,8 @@ namespace GaldeRo.Main
                         LogHelper.SaveImg(imgKey, StudentIDImg);
                         throw new Exception("准考证号识别区异常");
                     }
+                    StudentIDImg.Dispose();
+                    StudentIDImg1.Dispose();
                 }
                 //姓名、班级
 
@@ -265,7 +270,9 @@ namespace GaldeRo.Main
                 }
                 Mat ClassIdImg = CommonUtils.CutImage(srcImage, ClassX, ClassY, ClassLength, ClassHeight);
                 SaveImageToLocal.SaveImage(ClassIdImg, XH, PageIndex + "-Class.jpg");
-                CvInvoke.Resize(NameImg, NameImg, new Size(228, 54), 0, 0, Inter.Cubic);
+                CvInvoke.Resize(ClassIdImg, ClassIdImg, new Size(228, 54), 0, 0, Inter.Cubic);
+                NameImg.Dispose();
+                ClassIdImg.Dispose();
             }
 
             ModelList.Add(returnModel);

@@ -102,8 +102,8 @@ namespace GaldeRo.Main
 
       Mat gray = new Mat(); //
       Mat AnswerCopy = new Mat(); //
-      CvInvoke.CvtColor(Answer, gray, ColorConversion.Rgb2Gray);
-      CvInvoke.CvtColor(Answer, AnswerCopy, ColorConversion.Rgb2Gray);
+      CvInvoke.CvtColor(Answer, gray, ColorConversion.Bgr2Gray);
+      CvInvoke.CvtColor(Answer, AnswerCopy, ColorConversion.Bgr2Gray);
 
       Mat element = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(3, 3), new Point(1, 1));
 

@@ -33,7 +33,7 @@ namespace GaldeRo.Main
             Mat threshold_output = new Mat();
             if (srcImage.NumberOfChannels != 1)
             {
-                Emgu.CV.CvInvoke.CvtColor(srcImage, threshold_output, ColorConversion.Rgb2Gray);
+                Emgu.CV.CvInvoke.CvtColor(srcImage, threshold_output, ColorConversion.Bgr2Gray);
                 Emgu.CV.CvInvoke.Threshold(threshold_output, threshold_output, 190, 255, ThresholdType.BinaryInv);
             }
             else

@@ -37,8 +37,8 @@ namespace GaldeRo.Main
             CommonUtils.GetValueAndDrawGrid_Vertical_1(srcImage, startx, bary, columnCount, starty, barx, 10);
             Mat threshold_output = new Mat();
             Mat threshold_output1 = new Mat();
-            Emgu.CV.CvInvoke.CvtColor(srcImage, threshold_output, ColorConversion.Rgb2Gray);
-            Emgu.CV.CvInvoke.CvtColor(srcImage, threshold_output1, ColorConversion.Rgb2Gray);
+            Emgu.CV.CvInvoke.CvtColor(srcImage, threshold_output, ColorConversion.Bgr2Gray);
+            Emgu.CV.CvInvoke.CvtColor(srcImage, threshold_output1, ColorConversion.Bgr2Gray);
             Mat kernel3x3 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(3, 3), new Point(1, 1));
             Mat kernel5x5 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
             CvInvoke.MorphologyEx(threshold_output, threshold_output, MorphOp.Blackhat, kernel5x5, new Point(1, 1), 20, BorderType.Reflect101, new MCvScalar(0, 0, 0));

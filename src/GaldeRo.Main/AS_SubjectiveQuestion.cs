@@ -218,6 +218,7 @@ namespace GaldeRo.Main
                             Mat mat = CommonUtils.CutImage(Answer, toY - toYA2, wentLines, appraiseLineWidth, appraiseLineHeight);
                             CvInvoke.Resize(mat, mat, new Size(852, 41), 0, 0, Inter.Cubic);
                             score = Appraise.Appraise_Score(mat);
+                            mat.Dispose();
                             wentLines += appraiseLineHeight;
                         }
                         if (detailModel.Percent >= 1)
@@ -246,7 +247,7 @@ namespace GaldeRo.Main
                                     Mat mat2 = new Mat();
                                     if (mat.NumberOfChannels != 1)
                                     {
-                                        CvInvoke.CvtColor(mat, mat2, ColorConversion.Rgb2Gray);
+                                        CvInvoke.CvtColor(mat, mat2, ColorConversion.Bgr2Gray);
                                     }
                                     else
                                     {
@@ -266,17 +267,16 @@ namespace GaldeRo.Main
                                     Mat mat3 = CommonUtils.CutImage(mat2, iToX, iToY, iH, iH2);
                                     if (mat3.NumberOfChannels != 1)
                                     {
-                                        CvInvoke.CvtColor(mat3, mat3, ColorConversion.Rgb2Gray);
+                                        CvInvoke.CvtColor(mat3, mat3, ColorConversion.Bgr2Gray);
                                     }
                                     Mat structElement = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));
                                     CvInvoke.MorphologyEx(mat3, mat3, MorphOp.Blackhat, structElement, new Point(1, 1), 20, BorderType.Reflect101, new MCvScalar(0.0, 0.0, 0.0));
                                     CvInvoke.Threshold(mat3, mat3, 0.0, 255.0, ThresholdType.Otsu | ThresholdType.ToZero);
                                     Point[] gravityOfContours = CommonUtils.GetGravityOfContours(CommonUtils.GetSelectedContours_Permissive(mat3));
                                     Point[] YOrderList = gravityOfContours.OrderBy((Point o) => o.Y).ToArray();
-                                    Point[] XOrderList = gravityOfContours.OrderBy((Point o) => o.X).ToArray();
                                     for (int j = 0; j < YOrderList.Length; j++)
                                     {
-                                        int iToX2 = XOrderList[j].X - 7;
+                                        int iToX2 = YOrderList[j].X - 7;
                                         int iToY2 = YOrderList[j].Y - 20;
                                         int iH3 = 850;
                                         int iH4 = 38;
@@ -290,6 +290,10 @@ namespace GaldeRo.Main
                                         string PointIndex = Convert.ToString(int.Parse(detailModel.Text) + j);
                                         Utils.ImageUpload.ImageSave(mat4, SourceImagePath, PointIndex, PaperCode, PageIndex, XH, score, detailModel.ScoringMethod);
                                     }
+                                    mat3.Dispose();
+                                    structElement.Dispose();
+                                    mat2.Dispose();
+                                    mat.Dispose();
 
                                 }
                             }

@@ -47,6 +47,7 @@ namespace GaldeRo.Main
         {
             var t = new TempFile() { SourcePath = SourcePath,DestinationPath=DestinationPath };
 
+            TempFileList.RemoveAll(o => o.DestinationPath == DestinationPath);
             TempFileList.Add(t);
         }
 

@@ -650,8 +650,8 @@ namespace GaldeRo.Main
             for (int i = 0; i < contours.Size; i++)
             {
                 double area = CvInvoke.ContourArea(contours[i], false);
-                if (gravitys[i].X >= x_begin && gravitys[i].X <= x_end &&
-                    gravitys[i].Y >= y_begin && gravitys[i].Y <= y_end)
+                if (gravitys[i].X >= x_begin && gravitys[i].X < x_end &&
+                    gravitys[i].Y >= y_begin && gravitys[i].Y < y_end)
                 {
                     int x_pos = (int)Math.Floor((double)(gravitys[i].X - x_begin) / x_interval);
                     int y_pos = (int)Math.Floor((double)(gravitys[i].Y - y_begin) / y_interval);
@@ -704,7 +704,7 @@ namespace GaldeRo.Main
             for (int i = 0; i < contours.Size; i++)
             {
                 double area = CvInvoke.ContourArea(contours[i], false);
-                if (gravitys[i].X >= x_begin && gravitys[i].X <= x_end &&
+                if (gravitys[i].X >= x_begin && gravitys[i].X < x_end &&
                     gravitys[i].Y >= y_begin && gravitys[i].Y <= y_end)
                 {
                     int x_pos = (int)Math.Floor((double)(gravitys[i].X - x_begin) / x_width);
@@ -1097,7 +1097,7 @@ namespace GaldeRo.Main
 
             Mat dst_image = new Mat();
             CvInvoke.WarpAffine(src, dst_image, matrix, new Size(dstWidth, dstHeight), Inter.Nearest,
-                Warp.Default, BorderType.Transparent);// 仿射变换，当然代码比较长，但这才是真正的旋转代码
+                Warp.Default, BorderType.Constant);// 仿射变换，当然代码比较长，但这才是真正的旋转代码
 
             return dst_image;
         }

@@ -44,7 +44,7 @@ namespace GaldeRo.Main
       //判断是否为单通道的二值图像
       if (refineImg.NumberOfChannels != 1)
       {
-        CvInvoke.CvtColor(refineImg, refineImg, ColorConversion.Rgb2Gray);
+        CvInvoke.CvtColor(refineImg, refineImg, ColorConversion.Bgr2Gray);
       }
       //矩形黑帽运算
       Mat structmat = CvInvoke.GetStructuringElement(ElementShape.Rectangle,

@@ -67,6 +67,7 @@ namespace GaldeRo.Main
             FileHelper.DeleteDirectory(ConfigHelper.ValueItem("TEMP_FOLDER"));
             FileHelper.DeleteDirectory(ConfigHelper.ValueItem("TEMPIMG_FOLDER"));
             WaitPush = new List<ResultData>();
+            dic.Clear();
             ImageUpload.Init();
             AS_BaseInfo.Init();
             this.AppraiseFlag = AppraiseFlag;
@@ -154,7 +155,7 @@ namespace GaldeRo.Main
 
                         if (OriginSource.NumberOfChannels != 1)
                         {
-                            CvInvoke.CvtColor(OriginSource, OriginSource, ColorConversion.Rgb2Gray);
+                            CvInvoke.CvtColor(OriginSource, OriginSource, ColorConversion.Bgr2Gray);
                         }
                         CvInvoke.Threshold(OriginSource, OriginSource, 0, 255, ThresholdType.Otsu);
                         VectorOfVectorOfPoint InitialContours = CommonUtils.GetUsefulContours(OriginSource);
@@ -172,11 +173,12 @@ namespace GaldeRo.Main
 
                         if (NewImageSource.NumberOfChannels != 1)
                         {
-                            CvInvoke.CvtColor(NewImageSource, NewImageSource, ColorConversion.Rgb2Gray);
+                            CvInvoke.CvtColor(NewImageSource, NewImageSource, ColorConversion.Bgr2Gray);
                         }
 
                         Mat element1 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(7, 7), new Point(1, 1));
                         CvInvoke.MorphologyEx(NewImageSource, NewImageSource, MorphOp.Blackhat, element1, new Point(1, 1), 10, BorderType.Reflect101, new MCvScalar(0, 0, 0));
+                        element1.Dispose();
                         CvInvoke.Threshold(NewImageSource, NewImageSource, 0, 255, ThresholdType.Otsu);
                         CvInvoke.WaitKey();
                         Point[] CornerPoints = CommonUtils.GetFourCornerPoint(NewImageSource);
@@ -286,7 +288,7 @@ namespace GaldeRo.Main
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.Error(AS_TempFile.GetSourcePath(FilePath) + "识别异常，堆栈信息为：\\n" + ex.StackTrace);
+                        LogHelper.Error(Path + FileName + "识别异常，堆栈信息为：\\n" + ex.StackTrace);
                         result = "-2";
                         if (ex.Message.StartsWith("二维码"))
                         {
@@ -296,7 +298,7 @@ namespace GaldeRo.Main
                         {
                             result = "二维码查询异常";
                         }
-                        dic.TryAdd(AS_TempFile.GetSourcePath(FilePath), result);
+                        dic[Path + FileName] = result;
                     }
 
                     //完成20%

@@ -39,7 +39,7 @@ namespace GaldeRo.Main
                 //计算图像通道数
                 if (img0.NumberOfChannels != 1)
                 {
-                    CvInvoke.CvtColor(img0, img0, ColorConversion.Rgb2Gray);
+                    CvInvoke.CvtColor(img0, img0, ColorConversion.Bgr2Gray);
                 }
                 //黑帽运算
                 Mat element = CvInvoke.GetStructuringElement(Emgu.CV.CvEnum.ElementShape.Rectangle, new Size(7, 7), new Point(1, 1));
@@ -61,7 +61,7 @@ namespace GaldeRo.Main
                 //计算图像通道数
                 if (img1.NumberOfChannels != 1)
                 {
-                    CvInvoke.CvtColor(img1, img1, ColorConversion.Rgb2Gray);
+                    CvInvoke.CvtColor(img1, img1, ColorConversion.Bgr2Gray);
                 }
                 //黑帽运算
                 Mat element1 = CvInvoke.GetStructuringElement(Emgu.CV.CvEnum.ElementShape.Rectangle, new Size(5, 5), new Point(1, 1));

@@ -391,7 +391,7 @@ namespace Emgu.CV.CvEnum
 {
     public enum LoadImageType { Unchanged = -1, Grayscale = 0, Color = 1 }
 
-    public enum ColorConversion { Bgr2Gray = 6, Rgb2Gray = 7, Gray2Bgr = 8, Bgr2Hsv = 40 }
+    public enum ColorConversion { Bgr2Gray = 6, Gray2Bgr = 8, Bgr2Hsv = 40 }
 
     [Flags]
     public enum ThresholdType { BinaryInv = 1, ToZero = 3, Otsu = 8 }
@@ -400,7 +400,7 @@ namespace Emgu.CV.CvEnum
 
     public enum MorphOp { Dilate = 1, Blackhat = 6 }
 
-    public enum BorderType { Constant = 0, Reflect101 = 4, Default = 4, Transparent = 5 }
+    public enum BorderType { Constant = 0, Reflect101 = 4, Default = 4 }
 
     public enum Inter { Nearest = 0, Linear = 1, Cubic = 2 }
 

@@ -126,7 +126,8 @@ namespace GaldeRo.Tests
             var (folder, files) = platform.Scans(
                 SheetDrawer.ScanA4(SheetDrawer.Page(1, null, "1")),
                 SheetDrawer.ScanA4(SheetDrawer.Page(1, "QUNKNOWN", "2")),
-                SheetDrawer.ScanA4(SheetDrawer.Page(1, "QNOHEADER", "3")));
+                SheetDrawer.ScanA4(SheetDrawer.Page(1, "QNOHEADER", "3")),
+                SheetDrawer.ScanA3(SheetDrawer.Page(1, "QONE", "6"), SheetDrawer.Blank()));
             File.WriteAllText(Path.Combine(folder, "broken.jpg"), "not an image");
             AS_BaseInfo.FinalQRCodeContext = "";
 
@@ -136,6 +137,11 @@ namespace GaldeRo.Tests
             Assert.Equal("二维码查询异常", ImageSelect.dic[PlatformFixture.Scan(folder, 1)]);
             Assert.Equal("8888", ImageSelect.dic[PlatformFixture.Scan(folder, 2)]);
             Assert.Equal("-2", ImageSelect.dic[Path.Combine(folder, "broken.jpg")]);
+            Assert.Equal("-2", ImageSelect.dic[PlatformFixture.Scan(folder, 3)]);
+
+            Cv2.ImWrite(PlatformFixture.Scan(folder, 0), SheetDrawer.ScanA4(SheetDrawer.Page(1, "QONE", "1")));
+            new ImageSelect().Upload(folder, Path.GetFileName(PlatformFixture.Scan(folder, 0)), 1);
+            Assert.Equal("2", ImageSelect.dic[PlatformFixture.Scan(folder, 0)]);
 
             var two = platform.Scans(SheetDrawer.ScanA4(SheetDrawer.Page(1, "QONE", "4")), SheetDrawer.ScanA4(SheetDrawer.Page(1, "QTWO", "5")));
             var select = new ImageSelect();

@@ -53,7 +53,11 @@ namespace GaldeRo.Tests
             var p = InitJsonConfig.model.PageIndexAreaConfig;
             foreach (int page in new[] { 1, 3 })
             {
-                EmguMat img = ToEmgu(SheetDrawer.Page(page, null, "123"));
+                // a box printed in light red dropout ink in the second cell, and a stray mark centred on the column's right edge
+                Mat drawn = SheetDrawer.Page(page, null, "123");
+                SheetDrawer.Box(drawn, p.PageIndex_X + 3, p.PageIndex_Y + p.PageIndex_BarY + 6, 30, 30, new Scalar(170, 170, 255));
+                SheetDrawer.Box(drawn, p.PageIndex_X + p.PageIndex_BarX - 11, p.PageIndex_Y + p.PageIndex_BarY * 5 + 11, 23, 20, SheetDrawer.Black);
+                EmguMat img = ToEmgu(drawn);
                 Assert.Equal(page.ToString(), AS_PageIndex.GetPageIndex(img, p.PageIndex_X, p.PageIndex_Y, p.PageIndex_BarX, p.PageIndex_BarY));
             }
         }
@@ -99,6 +103,27 @@ namespace GaldeRo.Tests
         }
 
         [Fact]
+        public void CorrectionRowsAreCutAtTheirOwnMarks()
+        {
+            // two marks in the strip at x 730-765 of the answer, the lower one further left
+            Mat answer = SheetDrawer.Blank(876, 300);
+            SheetDrawer.Box(answer, 750, 45, 14, 14, SheetDrawer.Black);
+            SheetDrawer.Box(answer, 736, 135, 14, 14, SheetDrawer.Black);
+            SubjectiveDetails detail = Papers.Detail("41", 2, 3);
+            detail.IsCorrectQues = true;
+            var content = new SubjectiveContent { LineFeatures = new List<SubjectiveLineFeature> { new SubjectiveLineFeature { Details = new List<SubjectiveDetails> { detail } } } };
+            ImageUpload.Init();
+            AS_SubjectiveQuestion.Process(ToEmgu(answer), content, "scan.png", "P-CORR", "1", "XH-CORR", "A", "A4");
+            var markColumns = ImageUpload.QuestionScore.OrderBy(o => o.QuestionIndex).Select(o =>
+            {
+                byte[] bytes = o.Image.Bytes;
+                return Enumerable.Range(0, o.Image.Width).First(x => Enumerable.Range(0, o.Image.Height).Any(y => bytes[(y * o.Image.Width + x) * 3] < 100));
+            }).ToList();
+            Assert.Equal(new[] { "41", "42" }, ImageUpload.QuestionScore.Select(o => o.QuestionIndex).OrderBy(o => o));
+            Assert.Equal(markColumns[0], markColumns[1]);
+        }
+
+        [Fact]
         public void CutA3GivesTheOddPageLeftAndTheEvenPageRight()
         {
             Mat a3 = SheetDrawer.ScanA3(SheetDrawer.Page(1, null, "1"), SheetDrawer.Page(2, null, "1"));
@@ -122,6 +147,10 @@ namespace GaldeRo.Tests
             Assert.True(Path.GetFileName(copy).All(c => c < 128));
             Assert.Equal(source, AS_TempFile.GetSourcePath(copy));
             Assert.Equal(copy, AS_TempFile.GetDestinationPath(source));
+            string sameName = Path.Combine(dir, "b", "张三 答题卡.jpg");
+            Directory.CreateDirectory(Path.GetDirectoryName(sameName));
+            File.WriteAllText(sameName, "scan");
+            Assert.Equal(sameName, AS_TempFile.GetSourcePath(AS_TempFile.CopyFile(sameName, Path.Combine(dir, "temp"), true)));
         }
 
         [Fact]

@@ -59,8 +59,8 @@ namespace GaldeRo.Main.CET
             }
             Mat gray = new Mat();
             Mat gray_1 = new Mat();
-            CvInvoke.CvtColor(Answer, gray, ColorConversion.Rgb2Gray);
-            CvInvoke.CvtColor(Answer, gray_1, ColorConversion.Rgb2Gray);
+            CvInvoke.CvtColor(Answer, gray, ColorConversion.Bgr2Gray);
+            CvInvoke.CvtColor(Answer, gray_1, ColorConversion.Bgr2Gray);
             Mat element3 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new System.Drawing.Size(3, 3), new Point(1, 1));
             Mat element = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new System.Drawing.Size(5, 5), new Point(1, 1));
             Mat element9 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new System.Drawing.Size(9, 9), new Point(1, 1));
@@ -104,6 +104,11 @@ namespace GaldeRo.Main.CET
                 CvInvoke.WaitKey();
             }
 
+            gray.Dispose();
+            gray_1.Dispose();
+            element3.Dispose();
+            element.Dispose();
+            element9.Dispose();
                 return sal;
         }
     }

@@ -50,8 +50,8 @@ namespace GaldeRo.Main.CET
             //创建两个空白区域，分别用于存放提取的水平和垂直的细线 
             Mat gray = new Mat();
             Mat gray_1 = new Mat();
-            CvInvoke.CvtColor(srcImage_s, gray, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
-            CvInvoke.CvtColor(srcImage_s, gray_1, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
+            CvInvoke.CvtColor(srcImage_s, gray, Emgu.CV.CvEnum.ColorConversion.Bgr2Gray);
+            CvInvoke.CvtColor(srcImage_s, gray_1, Emgu.CV.CvEnum.ColorConversion.Bgr2Gray);
 
             #region
             Mat kernel_1 = CvInvoke.GetStructuringElement(ElementShape.Rectangle, new Size(3, 3), new Point(1, 1));
@@ -194,6 +194,13 @@ namespace GaldeRo.Main.CET
             }
 
             
+            srcImage_s.Dispose();
+            img_color.Dispose();
+            gray.Dispose();
+            gray_1.Dispose();
+            kernel_1.Dispose();
+            kernel_2.Dispose();
+            kernel_3.Dispose();
             return sal;
         }
         #endregion

@@ -31,6 +31,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T1 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T1, srcImage_T1, new System.Drawing.Size(876, 1120), 0, 0, Inter.Linear);
                 CET_1.Distinguish(srcImage_T1, SourceImagePath, PAPERID, XH, AnswerFeature);
+                srcImage_T1.Dispose();
             }
 
             if (PageIndex == "2")
@@ -50,6 +51,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T1 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T1, srcImage_T1, new System.Drawing.Size(876, 537), 0, 0, Inter.Linear);
                 CET_2.DistinguishSubjective(srcImage_T1, SourceImagePath, PAPERID, XH, AnswerFeature);
+                srcImage_T1.Dispose();
 
                 x = 58;
                 y = 1100;
@@ -66,6 +68,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T2 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T2, srcImage_T2, new System.Drawing.Size(1368, 253), 0, 0, Inter.Linear);
                 sal = CET_2.DistinguishObjective(srcImage_T2, PAPERID, XH, sal, AnswerFeature);
+                srcImage_T2.Dispose();
             }
 
             if (PageIndex == "3")
@@ -85,6 +88,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T2 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T2, srcImage_T2, new System.Drawing.Size(1368, 1568), 0, 0, Inter.Linear);
                 sal = CET_3.DistinguishObjective(srcImage_T2, PAPERID, XH, sal, AnswerFeature);
+                srcImage_T2.Dispose();
             }
 
             if (PageIndex == "4")
@@ -104,6 +108,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T1 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T1, srcImage_T1, new System.Drawing.Size(876, 1120), 0, 0, Inter.Linear);
                 CET_4.Distinguish(srcImage_T1, SourceImagePath, PAPERID, XH, AnswerFeature);
+                srcImage_T1.Dispose();
             }
 
             return sal;

@@ -32,6 +32,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T1 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T1, srcImage_T1, new System.Drawing.Size(876, 1120), 0, 0, Inter.Linear);
                 CET_1.Distinguish(srcImage_T1, SourceImagePath, PAPERID, XH, AnswerFeature);
+                srcImage_T1.Dispose();
             }
 
             if (PageIndex == "2")
@@ -51,6 +52,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T1 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T1, srcImage_T1, new System.Drawing.Size(876, 537), 0, 0, Inter.Linear);
                 CET_2.DistinguishSubjective(srcImage_T1, SourceImagePath, PAPERID, XH, AnswerFeature);
+                srcImage_T1.Dispose();
 
                 x = 62;
                 y = 953;
@@ -67,6 +69,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T2 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T2, srcImage_T2, new System.Drawing.Size(1368, 253), 0, 0, Inter.Linear);
                 sal = CET_2.DistinguishObjective(srcImage_T2, PAPERID, XH, sal, AnswerFeature);
+                srcImage_T2.Dispose();
             }
 
             if (PageIndex == "3")
@@ -86,6 +89,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T2 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T2, srcImage_T2, new System.Drawing.Size(1368, 1568), 0, 0, Inter.Linear);
                 sal = CET_3.DistinguishObjective(srcImage_T2, PAPERID, XH, sal, AnswerFeature);
+                srcImage_T2.Dispose();
             }
 
             if (PageIndex == "4")
@@ -105,6 +109,7 @@ namespace GaldeRo.Main.CET
                 Mat srcImage_T1 = CommonUtils.CutImage(srcImage, x, y, width, height);
                 CvInvoke.Resize(srcImage_T1, srcImage_T1, new System.Drawing.Size(876, 1120), 0, 0, Inter.Linear);
                 CET_4.Distinguish(srcImage_T1, SourceImagePath, PAPERID, XH, AnswerFeature);
+                srcImage_T1.Dispose();
             }
 
             return sal;

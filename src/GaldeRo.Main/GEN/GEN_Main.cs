@@ -56,8 +56,10 @@ namespace GaldeRo.Main.GEN
                             string imgKey = Guid.NewGuid().ToString();
                             LogHelper.Error("页序号:" + PageIndex + ",学生作答识别区（选择题）识别异常，PaperCode:" + PAPERID + ",XH:" + XH + ",Img:" + imgKey + ",e.Message:" + e.Message + "，" + e.StackTrace + "。\r\n");
                             LogHelper.SaveImg(imgKey, matObjective);
+                            matObjective.Dispose();
                             return null;
                         }
+                        matObjective.Dispose();
 
 
                     }
@@ -94,8 +96,10 @@ namespace GaldeRo.Main.GEN
                             string imgKey = Guid.NewGuid().ToString();
                             LogHelper.Error("页序号:" + PageIndex +",学生作答识别区（主观题）识别异常，PaperCode:" + PAPERID + ",XH:" + XH + ",Img:" + imgKey + ",e.Message:" + e.Message + "，" + e.StackTrace + "。\r\n");
                             LogHelper.SaveImg(imgKey, matSubjective);
+                            matSubjective.Dispose();
                             return null;
                         }
+                        matSubjective.Dispose();
 
 
 
@@ -141,8 +145,10 @@ namespace GaldeRo.Main.GEN
                             string imgKey = Guid.NewGuid().ToString();
                             LogHelper.Error("页序号:" + PageIndex + ", 学生作答识别区（主观题），PaperCode:" + PAPERID + ",XH:" + XH + ",Img:" + imgKey + ",e.Message:" + e.Message + "，" + e.StackTrace + "。\r\n");
                             LogHelper.SaveImg(imgKey, matSubjective);
+                            matSubjective.Dispose();
                             return null;
                         }
+                        matSubjective.Dispose();
 
 
 

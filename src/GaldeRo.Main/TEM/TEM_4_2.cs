@@ -35,7 +35,7 @@ namespace GaldeRo.Main.TEM
             //计算图像通道数
             if (srcImage.NumberOfChannels != 1)
             {
-                CvInvoke.CvtColor(srcImage, img0, ColorConversion.Rgb2Gray);
+                CvInvoke.CvtColor(srcImage, img0, ColorConversion.Bgr2Gray);
             }
             else
             {

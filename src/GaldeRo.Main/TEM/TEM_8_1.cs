@@ -37,7 +37,7 @@ namespace GaldeRo.Main.TEM
 
             if (srcImage.NumberOfChannels != 1)
             {
-                CvInvoke.CvtColor(srcImage, processedImage, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
+                CvInvoke.CvtColor(srcImage, processedImage, Emgu.CV.CvEnum.ColorConversion.Bgr2Gray);
             }
             else
             {

@@ -48,8 +48,8 @@ namespace GaldeRo.Main.TEM
             //图像ROI裁剪
             Mat roiImage = CommonUtils.CutImage(srcImage, x, y, xr, yr);
             Mat processedImage = new Mat(), processedImage2 = new Mat();
-            CvInvoke.CvtColor(roiImage, processedImage, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
-            CvInvoke.CvtColor(roiImage, processedImage2, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
+            CvInvoke.CvtColor(roiImage, processedImage, Emgu.CV.CvEnum.ColorConversion.Bgr2Gray);
+            CvInvoke.CvtColor(roiImage, processedImage2, Emgu.CV.CvEnum.ColorConversion.Bgr2Gray);
 
 
             //形态学运算Mat，3*3的腐蚀，5*5的膨胀和开运算
@@ -83,6 +83,11 @@ namespace GaldeRo.Main.TEM
 
 
             VectorOfVectorOfPoint contours = CommonUtils.GetSelectedContours(processedImage);
+            processedImage.Dispose();
+            processedImage2.Dispose();
+            kernel_erode.Dispose();
+            kernel_open.Dispose();
+            kernel_dilate.Dispose();
             Mat color_mat = CommonUtils.DrawContours(roiImage, contours);
 
             List<Objective> ObjectiveList = AnswerFeature.Objectives;
@@ -133,6 +138,8 @@ namespace GaldeRo.Main.TEM
             #endregion
             #endregion
 
+            roiImage.Dispose();
+            color_mat.Dispose();
             return sal;
         }
 

@@ -41,7 +41,7 @@ namespace GaldeRo.Main.TEM
 
             if (srcImage.NumberOfChannels != 1)
             {
-                CvInvoke.CvtColor(srcImage, processedImage, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
+                CvInvoke.CvtColor(srcImage, processedImage, Emgu.CV.CvEnum.ColorConversion.Bgr2Gray);
             }
             else
             {
@@ -62,7 +62,7 @@ namespace GaldeRo.Main.TEM
 
             if (roiImage.NumberOfChannels != 1)
             {
-                CvInvoke.CvtColor(roiImage, roiImage, Emgu.CV.CvEnum.ColorConversion.Rgb2Gray);
+                CvInvoke.CvtColor(roiImage, roiImage, Emgu.CV.CvEnum.ColorConversion.Bgr2Gray);
             }
 
 

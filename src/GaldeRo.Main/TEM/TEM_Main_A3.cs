@@ -42,6 +42,7 @@ namespace GaldeRo.Main.TEM
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                  sal = TEM_4_1.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
             }
             if (PageIndex == "2")
             {
@@ -59,6 +60,7 @@ namespace GaldeRo.Main.TEM
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 750), 0, 0, Inter.Cubic);
 sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
             }
             if (PageIndex == "3")
             {
@@ -76,6 +78,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(1368, 1097), 0, 0, Inter.Cubic);
                sal = TEM_4_3.DistinguishObjective(SC1, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
                 X0 = 61;//截取的起始点
                 Y0 = 1225; //截取的起始点
                 Width = 1112;
@@ -90,6 +93,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC2 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC2, SC2, new Size(876, 300), 0, 0, Inter.Cubic);
                 sal = TEM_4_3.DistinguishSubjective(SC2, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC2.Dispose();
             }
             if (PageIndex == "4")
             {
@@ -107,6 +111,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                  sal = TEM_4_4.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
             }
             if (PageIndex == "5")
             {
@@ -124,6 +129,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                 sal = TEM_4_5.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
             }
             return   sal;
         }
@@ -158,6 +164,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
 
                 sal = TEM_8_1.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
             }
             if (PageIndex == "2")
             {
@@ -175,6 +182,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(1368, 752), 0, 0, Inter.Cubic);
                  sal = TEM_8_2.DistinguishObjective(SC1, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
                 X0 = 62;//截取的起始点
                 Y0 = 845; //截取的起始点
                 Width = 1110;
@@ -189,6 +197,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC2 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC2, SC2, new Size(876, 385), 0, 0, Inter.Cubic);
                 sal = TEM_8_2.DistinguishSubjective(SC2, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC2.Dispose();
             }
             if (PageIndex == "3")
             {
@@ -206,6 +215,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(1368, 1568), 0, 0, Inter.Cubic);
                 sal = TEM_8_3.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
             }
             if (PageIndex == "4")
             {
@@ -223,6 +233,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                 sal = TEM_8_4.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
             }
             if (PageIndex == "5")
             {
@@ -240,6 +251,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                 sal = TEM_8_5.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
             }
             if (PageIndex == "6")
             {
@@ -257,6 +269,7 @@ sal = TEM_4_2.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, Answ
                 Mat SC1 = CommonUtils.CutImage(srcImage, X0, Y0, Width, Height);
                 CvInvoke.Resize(SC1, SC1, new Size(876, 1120), 0, 0, Inter.Cubic);
                 sal = TEM_8_6.DistinguishSubjective(SC1, SourceImagePath, PAPERID, XH, sal, AnswerFeature);
+                SC1.Dispose();
             }
             return sal;
         }
